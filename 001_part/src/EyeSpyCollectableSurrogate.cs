@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// does not inherit collectable
+public class EyeSpyCollectableSurrogate : MonoBehaviour
+{
+	public StringID nameStringID;
+}

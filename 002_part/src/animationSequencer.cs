@@ -1,0 +1,26 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public partial class animationSequencer : MonoBehaviour {
+    public animationSequencer() {
+    }
+
+    public virtual void Start() {
+        animation.AddClip(idle, idle.name);
+        animation.AddClip(walk, walk.name);
+        animation.AddClip(globalWalk, globalWalk.name);
+    }
+
+    public virtual void Update() {
+        // Queued every frame, so idle and walk keep alternating.
+        localCharacter.animation.CrossFadeQueued(idle.name);
+        localCharacter.animation.CrossFadeQueued(walk.name);
+    }
+
+    public virtual System.Collections.IEnumerator Main() {
+        // Waits one idle clip length before switching to the global walk clip.
+        yield return new WaitForSeconds(idle.length);
+        animation.Play(globalWalk.name);
+    }
+}
