@@ -1,0 +1,1 @@
+// Replacement of the CodeStage helpers.

@@ -1,0 +1,1 @@
+// Stand-in for the Unity engine: a plain replacement of the engine API the game scripts call.
