@@ -126,7 +126,7 @@ public class ColorCirclesGame : MiniGameBase, IInputSlave {
 				var circle = circles[i];
 				// A white circle takes one diamond, in a fixed slot chosen by circle index 5 to 8.
 				// Every other circle takes four, so the diamond count must match.
-				if (circle.color == CircleColor.white) {
+				if (circle.color == ColorCirclesGameColor.white) {
 					var w = ds.RemoveLastAndReturn();
 					if (i == 5) {
 						circle.AttachDiamond(w, 1, true);

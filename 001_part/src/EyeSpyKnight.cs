@@ -3,8 +3,7 @@ using Holoville.HOTween;
 using Holoville.HOTween.Plugins;
 using Holoville.HOTween.Plugins.Core;
 
-using Interface;
-using Core.Data.SaveData;
+using static Interface;
 
 /// <summary>
 /// SOUND : PAINT Knight

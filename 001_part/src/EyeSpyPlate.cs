@@ -6,7 +6,6 @@ using Holoville.HOTween.Plugins;
 using Holoville.HOTween.Plugins.Core;
 using CodeStage.Tools.Extensions;
 
-using HiddenLogic.Scripts.HiddenLogic;
 
 public class EyeSpyPlate: EyeSpyBase
 {

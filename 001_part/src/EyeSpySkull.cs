@@ -1,8 +1,7 @@
-using Core.Data.SaveData;
 using Holoville.HOTween;
 using Holoville.HOTween.Plugins;
 using Holoville.HOTween.Plugins.Core;
-using Interface;
+using static Interface;
 
 using UnityEngine;
 

@@ -119,7 +119,7 @@ public class GearsGame : MiniGameBase, IInputSlave {
 							lastPickedItem.currentSlot.AttachedGear = null;
 							lastPickedItem.currentSlot = null;
 						}
-						this.AudioManager.InvokePlay( this.actionSound ); // lame click. this could be done with an animation of a localScale, but whatever, it's futile
+						AudioManager.InvokePlay( this.actionSound ); // lame click. this could be done with an animation of a localScale, but whatever, it's futile
 						this.StartDrag();
 						this.CheckEngages();
 

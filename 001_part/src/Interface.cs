@@ -420,6 +420,7 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
         NotReachable,
         Reachable,
         Collected,
+        Pending,
     }
 
     private int lastHoverSlot = -1;
@@ -1569,7 +1570,7 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
                     if (Vector2.Distance(GetSlotPos(i), mousePos) < interfaceIconRadius)
                     {
                         currentVis = ExtractObject(i);
-                        if ((ToolTip.Instance.phase == ToolTip.Phase.Vanished)
+                        if ((ToolTip.Instance.phase == ToolTip.Phase.Inactive)
                             || (ToolTip.Instance.currentTarget.transform != currentVis.transform))
                         {
                             ToolTip.Instance.Show(

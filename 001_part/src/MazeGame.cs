@@ -159,7 +159,7 @@ public class MazeGame : MiniGameBase, IInputSlave
                         // The scene stays locked until the turn completes, and CheckPuzzleSolved
                         // unlocks it.
                         master.gameSceneLock.IsLocked = true;
-                        actionSound.InvokePlay();
+                        AudioManager.InvokePlay(actionSound);
 
                         // The tile is passed as the first OnComplete parameter, and
                         // CheckPuzzleSolved reads it back from parms[0].

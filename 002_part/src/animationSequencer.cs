@@ -3,6 +3,11 @@ using UnityEngine;
 
 [Serializable]
 public partial class animationSequencer : MonoBehaviour {
+    public AnimationClip idle;
+    public AnimationClip walk;
+    public AnimationClip globalWalk;
+    public Transform localCharacter;
+
     public animationSequencer() {
     }
 

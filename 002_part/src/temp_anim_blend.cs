@@ -3,6 +3,8 @@ using UnityEngine;
 
 [Serializable]
 public partial class temp_anim_blend : MonoBehaviour {
+    public Transform head;
+
     public temp_anim_blend() {
     }
 

@@ -3,6 +3,11 @@ using UnityEngine;
 
 [Serializable]
 public partial class temp_animation_sheet : MonoBehaviour {
+    public int colCount;
+    public int rowCount;
+    public int totalCells;
+    public int fps;
+
     public temp_animation_sheet() {
         colCount = 4;
         rowCount = 4;
