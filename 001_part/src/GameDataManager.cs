@@ -204,9 +204,9 @@ public static class GameDataManager {
 
       bool isSuccess = true;
       List<string> reqSyms = new List<string>( 2 );
-      state.requiredSymbols = null;
-      // The counter condition goes first in the required list. It reaches state.requiredSymbols
-      // only when </required_symbols> is read and the array is built.
+      state.requiredSymbols = counterReq != null ? new[] { counterReq } : null;
+      // The counter condition goes first in the required list. It is the only requirement until
+      // </required_symbols> is read and the array is built.
       if( counterReq != null ) {
          reqSyms.Add( counterReq );
       }
@@ -318,7 +318,7 @@ public static class GameDataManager {
          // The nested parsers return while positioned on the closing tag of the block they read,
          // so that tag is seen here in the same loop pass. This is where the lists for required,
          // provided, on-this and on-change symbols become arrays. Until such a closing tag is
-         // read, the matching field stays null.
+         // read, the matching field keeps its initial value.
          if( reader.NodeType == XmlNodeType.EndElement ) {
             switch( reader.Name ) {
             case "required_symbols":
@@ -382,8 +382,7 @@ public static class GameDataManager {
       bool isSuccess = true;
       List<LogicalUnit.State> states = new List<LogicalUnit.State>( 3 );
       List<string> nextStates = new List<string>( 3 );
-      // Set by reference from auto_this_state. It is kept per unit, not reset between states, so
-      // once set it is still set when later states of this unit are checked.
+      // Set by reference from auto_this_state, and reset for each state.
       LogicalUnit.AutoChangeType autoChangeThis = LogicalUnit.AutoChangeType.Disabled;
 
       while( reader.Read() ) {
@@ -392,7 +391,7 @@ public static class GameDataManager {
             switch( reader.Name ) {
             case "state":
                LogicalUnit.State state = new LogicalUnit.State();
-               state.autoChangeNext = LogicalUnit.AutoChangeType.Disabled;
+               state.autoChangeNext = autoChangeThis = LogicalUnit.AutoChangeType.Disabled;
 
                string typeAtr = reader.GetAttribute( "type" );
                switch( typeAtr ) {
@@ -1167,7 +1166,7 @@ public static class GameDataManager {
    /// Null means creation failed, and callers then fall back to defaults or report failure.
    /// </summary>
    public static DirectoryInfo PrepareSaveLocation() {
-      string appData = System.Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData );
+      string appData = System.Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify );
       if( !Directory.Exists( appData ) ) {
          // created by default on windows, need this branch for other systems
          try {

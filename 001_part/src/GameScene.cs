@@ -645,7 +645,7 @@ public class GameScene: MonoBehaviour, ICloseupEventsReceiver, ILogicalChangeRec
         }
 
         if (Interface.Instance != null && Interface.Instance.currentScene == this) Interface.Instance.currentScene = null;
-        ObjectFader.Instance.DestroyContext(SceneFadeEffectsContext);
+        ObjectFader.Instance.DestroyContext(SceneFadeEffectsContext); SceneFadeEffectsContext = null;
 
         if (isCloseup) {
             CloseupCamera.Instance.UnrefObject(uid);

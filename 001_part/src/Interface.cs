@@ -1567,7 +1567,7 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
                 // Only the visible slots, up to nOfSlots, can be picked. Hit tests use GetSlotPos,
                 // the shown panel position.
                 for (int i = 0; node != null && i < count; node = node.Next, i++)
-                    if (Vector2.Distance(GetSlotPos(i), mousePos) < interfaceIconRadius)
+                    if (node.Value != null && Vector2.Distance(GetSlotPos(i), mousePos) < interfaceIconRadius)
                     {
                         currentVis = ExtractObject(i);
                         if ((ToolTip.Instance.phase == ToolTip.Phase.Inactive)
@@ -1717,7 +1717,7 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
             for (LinkedListNode<InterfaceState_Visualizer> node = invObjs.First;
                  node != null && i < nOfSlots;
                  node = node.Next, i++)
-                if (Vector2.Distance(GetSlotPos(i), mousePos) < interfaceIconRadius)
+                if (node.Value != null && Vector2.Distance(GetSlotPos(i), mousePos) < interfaceIconRadius)
                 {
                     j = i;
                     break;

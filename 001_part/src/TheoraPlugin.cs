@@ -15,7 +15,7 @@ public class TheoraPlugin : MonoBehaviour
 {
 
 [DllImport ("libtheoraplugin.i686", CallingConvention = CallingConvention.Cdecl)]
-private static extern int Init(IntPtr msgcallback, IntPtr videocallback, [MarshalAs(UnmanagedType.I4)]bool useDirectMode);
+private static extern int Init(IntPtr msgcallback, IntPtr videocallback, [MarshalAs(UnmanagedType.Bool)]bool useDirectMode);
 
 [DllImport ("libtheoraplugin.i686", CallingConvention = CallingConvention.Cdecl)]
 private static extern void Deinit();
@@ -43,7 +43,7 @@ private static extern void Deinit();
     }
 
 [DllImport ("libtheoraplugin.i686", CallingConvention = CallingConvention.Cdecl)]
-private static extern int LoadClip(IntPtr data, uint sz, [MarshalAs(UnmanagedType.I4)]TheoraOutputMode mode, [MarshalAs(UnmanagedType.I4)]bool usePow2);
+private static extern int LoadClip(IntPtr data, uint sz, [MarshalAs(UnmanagedType.I4)]TheoraOutputMode mode, [MarshalAs(UnmanagedType.Bool)]bool usePow2);
 
 [DllImport ("libtheoraplugin.i686", CallingConvention = CallingConvention.Cdecl)]
 private static extern void UnloadClip(int id);
@@ -346,16 +346,16 @@ public class Clip : IDisposable
         else
         {
             
-            // Each source pixel takes 4 bytes. Byte 0 is skipped, bytes 1–3 become b, g, r, and
-            // alpha is forced to 255. Example: pixel 2 reads bytes 9, 10 and 11. When the byte
+            // Each source pixel takes 4 bytes. Bytes 0–2 become r, g, b, byte 3 is skipped, and
+            // alpha is forced to 255. Example: pixel 2 reads bytes 8, 9 and 10. When the byte
             // buffer runs out, the remaining texture pixels keep their old values.
             int dataBufferPos = 0;
             for( int i=0; i<texBuffer.Length; ++i )
             {
                 texBuffer[i].a = 255; 
-                texBuffer[i].b = fallbackTextBuffer[dataBufferPos+1];
-                texBuffer[i].g = fallbackTextBuffer[dataBufferPos+2];
-                texBuffer[i].r = fallbackTextBuffer[dataBufferPos+3];
+                texBuffer[i].b = fallbackTextBuffer[dataBufferPos+2];
+                texBuffer[i].g = fallbackTextBuffer[dataBufferPos+1];
+                texBuffer[i].r = fallbackTextBuffer[dataBufferPos];
 
                 dataBufferPos = dataBufferPos + 4;
                 if( dataBufferPos >= fallbackTextBuffer.Length ) break;

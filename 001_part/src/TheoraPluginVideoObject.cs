@@ -136,6 +136,7 @@ public class TheoraPluginVideoObject : VideoObject {
 					VideoCachingManager.Instance.videoLoadingLock.UnlockObject(this);
 					Init ();
 				} else if (dataItem.Status == DataItem.DataStatus.Error) {
+					Destroy();
 					status = ObjectStatus.Error;
 				}
 			}

@@ -1,0 +1,8 @@
+public enum ColorationColor {
+	White,
+	Blue,
+	Green,
+	Pink,
+	Red,
+	Yellow,
+}

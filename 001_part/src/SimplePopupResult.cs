@@ -1,0 +1,8 @@
+/// <summary>
+/// Answer of a SimplePopup.
+/// </summary>
+public enum SimplePopupResult
+{
+    YES,
+    NO,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Kind of SimplePopup.
+/// </summary>
+public enum SimplePopupType
+{
+    YESNO,
+}

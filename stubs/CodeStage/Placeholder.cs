@@ -1,1 +1,0 @@
-// Replacement of the CodeStage helpers.

@@ -1,1 +1,0 @@
-// Replacement of the HOTween tweening library.

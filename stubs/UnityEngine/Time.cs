@@ -1,0 +1,25 @@
+// Stand-in for the Unity engine: Time, advanced by the driver's frames.
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static float realtimeSinceStartup { get; private set; }
+		public static int frameCount { get; private set; }
+
+		internal static void Advance(float dt)
+		{
+			frameCount++;
+			deltaTime = dt;
+			time += deltaTime;
+			realtimeSinceStartup += dt;
+		}
+
+		internal static void ResetState()
+		{
+			time = deltaTime = realtimeSinceStartup = 0f;
+			frameCount = 0;
+		}
+	}
+}
