@@ -22,7 +22,8 @@ public class PerformanceManager : MonoBehaviour {
     public bool DeltaTimeFetchEnabled { get; set; }
 
     public long HeapUsedMem { get { return GC.GetTotalMemory(false); } }
-    public long HeapAllocMem { get { return GC.GetGCMemoryInfo().HeapSizeBytes; } }
+    // The heap size is the one at the last collection (0 before the first), never below what is in use.
+    public long HeapAllocMem { get { return Math.Max(GC.GetGCMemoryInfo().HeapSizeBytes, HeapUsedMem); } }
     public long AppUsedMem { get { return Environment.WorkingSet; } }
     public long AppPeakMem { get { return Process.GetCurrentProcess().PeakWorkingSet64; } }
 
