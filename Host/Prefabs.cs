@@ -361,6 +361,7 @@ public static class Prefabs {
 		gs.chapter = hs.chapter;
 		gs.scene = hs.scene;
 		gs.suffix = hs.suffix;
+		gs.requireInterface = hs.chapter > 0;
 		gs.cameraIsOrtho = true;
 		gs.cameraFov = cameraSize;
 		gs.cameraNearPlane = 0.3f;

@@ -605,10 +605,10 @@ public class GameScene: MonoBehaviour, ICloseupEventsReceiver, ILogicalChangeRec
 
         if (requireInterface && Interface.Instance != null) {
             // Ensure we have the proper state
-            if (Interface.Instance.curState == Interface.State.Hidden) {
+            if (Interface.Instance.curState == Interface.State.Disabled) {
                 Interface.Instance.pendState = Interface.State.Hidden;
             }
-            if (Interface.Instance.curTopState == Interface.TopState.Hidden) {
+            if (Interface.Instance.curTopState == Interface.TopState.Disabled) {
                 Interface.Instance.pendTopState = Interface.TopState.Hidden;
             }
         }
