@@ -2,11 +2,12 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Shows a cached video on a screen under this object: the screen fades in over the start fade,
-/// the clip plays on its material, and it fades out over the end fade. The four callbacks of Init
-/// are called once each, in the order start fade complete, playback start, end fade begin,
-/// playback end, also when the clip fails to load or the playback is cancelled, because the
-/// callers hold locks and the cursor until the last one.
+/// Shows a cached video on a screen under this object: once the clip is ready it plays on the
+/// screen's material while the screen fades in over the start fade, and it fades out over the end
+/// fade. The four callbacks of Init are called once each, in the order playback start, start fade
+/// complete, end fade begin, playback end (the callers hide the interface at the start and show
+/// the skip button once the video covers the scene), also when the clip fails to load or the
+/// playback is cancelled, because the callers hold locks and the cursor until the last one.
 /// </summary>
 public class VideoManager : MonoBehaviour
 {
@@ -17,7 +18,7 @@ public class VideoManager : MonoBehaviour
 		" SubShader { Tags { \"Queue\"=\"Overlay\" } ZTest Always ZWrite Off Blend SrcAlpha OneMinusSrcAlpha" +
 		" Pass { SetTexture [_MainTex] { constantColor [_Color] combine texture * constant } } } }";
 
-	// 0 start fade, 1 waiting for the clip, 2 playing, 3 end fade, 4 idle. The stage is also the
+	// 0 waiting for the clip, 1 start fade, 2 playing, 3 end fade, 4 idle. The stage is also the
 	// number of callbacks already called.
 	private int stage = 4;
 	private VideoObject video;
@@ -76,10 +77,10 @@ public class VideoManager : MonoBehaviour
 		this.time = time;
 		this.endFadeTime = endFadeTime;
 		this.useGameAspect = useGameAspect;
-		callbacks = new Action[] { onStartFadeComplete, onPlaybackStart, onEndFadeBegin, onPlaybackEnd };
+		callbacks = new Action[] { onPlaybackStart, onStartFadeComplete, onEndFadeBegin, onPlaybackEnd };
 
 		stage = 0;
-		fadeTime = fadeLeft = startFadeTime;
+		fadeTime = startFadeTime;
 		SetAlpha(0);
 		ShowSubtitle(null);
 		screen.SetActive(true);
@@ -105,19 +106,14 @@ public class VideoManager : MonoBehaviour
 
 		if(stage == 0)
 		{
-			fadeLeft -= dt;
-			SetAlpha(fadeLeft > 0 ? 1 - fadeLeft / fadeTime : 1);
-			if(fadeLeft <= 0) Call(1);
-		}
-		if(stage == 1)
-		{
 			if(video.Status == VideoObject.ObjectStatus.Ready)
 			{
 				SetupScreen();
 				((TheoraPluginVideoObject)video).SetupMaterial(screenMaterial);
 				video.Play();
 				playedTime = 0;
-				Call(2);
+				fadeLeft = fadeTime;
+				Call(1);
 			}
 			else if(video.Status > VideoObject.ObjectStatus.Ready)
 			{
@@ -125,16 +121,22 @@ public class VideoManager : MonoBehaviour
 				BeginEndFade(endFadeTime);
 			}
 		}
-		else if(stage == 2)
+		else if(stage < 3)
 		{
+			if(stage == 1)
+			{
+				fadeLeft -= dt;
+				SetAlpha(fadeLeft > 0 ? 1 - fadeLeft / fadeTime : 1);
+				if(fadeLeft <= 0) Call(2);
+			}
 			playedTime += dt;
 			if(video.Status != VideoObject.ObjectStatus.Playing || video.TimeLeft <= endFadeTime || (time > 0 && playedTime >= time))
 				BeginEndFade(endFadeTime);
 		}
-		else if(stage == 3)
+		else
 		{
 			fadeLeft -= dt;
-			SetAlpha(fadeLeft > 0 ? fadeLeft / fadeTime : 0);
+			SetAlpha(Mathf.Min(screenMaterial.color.a, fadeLeft > 0 ? fadeLeft / fadeTime : 0));
 			if(fadeLeft <= 0) End();
 		}
 	}
