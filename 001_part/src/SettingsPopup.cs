@@ -163,7 +163,7 @@ public class SettingsPopup : ServicePopupBase
   {
     // Only horizontal travel counts: the pin's x at drag start plus the mouse's x movement.
     float moveOffs = offset.x;
-    float finalPos = originalPos.x + moveOffs;
+    float finalPos = draggedTransform.parent.InverseTransformPoint (originalPos).x + moveOffs;
 
     if (draggedTransform == sfxSlider.pin) {
       sfxSlider.RecalcValue (finalPos);
