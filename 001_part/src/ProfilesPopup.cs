@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 
 /// <summary>
 /// Five profile slots with select, rename, new and delete. A changed selection is written to
-/// GameConfig only after the popup is hidden.
+/// GameConfig when the popup closes.
 /// </summary>
 public class ProfilesPopup : ServicePopupBase 
 {
@@ -243,7 +243,7 @@ public class ProfilesPopup : ServicePopupBase
 		if (result == SimplePopupResult.YES)
 		{
 			// Reloading takes currentProfileIndex from the config again. The flag makes
-			// OnPopupHidden select that profile.
+			// the close select that profile.
 			GameConfig.Instance.DeleteProfile(currentProfileIndex);
 			LoadProfiles();
 			selectedChanged = true;
@@ -294,21 +294,15 @@ public class ProfilesPopup : ServicePopupBase
 
 	protected override void SaveAndHide()
 	{
-		// The callback runs before Hide, so the profile selection is not yet applied when it runs.
-		callback();
-		Hide();
-	}
-
-	protected override void OnPopupHidden ()
-	{
 		// The profile is switched only when the selection changed, after a create or delete, or on
-		// a click on another slot.
+		// a click on another slot; the callback then sees the new profile.
 		if (selectedChanged)
 		{
 			GameConfig.Instance.SelectProfile(currentProfileIndex);
 		}
 
-		base.OnPopupHidden ();
+		callback();
+		Hide();
 	}
 
 	#endregion
