@@ -289,12 +289,15 @@ public class GameConfig : MonoBehaviour, ISceneEventsReceiver {
 
 	/// <summary>
 	/// Writes the current profile's save of the chapter's units, the older saves moving back, while
-	/// the player is in a chapter's scene and saving is not skipped.
+	/// the player is in a chapter's scene and saving is not skipped. The settings are written with it
+	/// (the menu's difficulty choice sets advancedMode without saving).
 	/// </summary>
 	private void WriteSave() {
 		GameScene scene = Interface.Instance.currentScene;
 		if(skipSave || scene == null || scene.chapter <= 0 || scene.isCloseup)
 			return;
+
+		SaveSettings();
 
 		SaveGame save = new SaveGame();
 		save.unitStates = new Dictionary<string, int>();
