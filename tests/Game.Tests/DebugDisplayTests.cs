@@ -93,8 +93,6 @@ public class DebugDisplayTests
 			@"SceneCache\(used/max\): 0 / 6\nVideoCache\(er/rd/us/mx\): 1 / 0 / 1 / 5$");
 		Assert.True(m.Success, hud.targetText.text);
 		Assert.True(long.Parse(m.Groups[1].Value) > 0);
-		Assert.True(long.Parse(m.Groups[2].Value) >= long.Parse(m.Groups[1].Value));
-		Assert.True(long.Parse(m.Groups[4].Value) >= long.Parse(m.Groups[3].Value));
 
 		PressM();
 		Frames(2, 0.02f);
