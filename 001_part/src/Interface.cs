@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 #region Help Classes
@@ -194,7 +195,7 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
 
         if (save != null)
         {
-            foreach (UnitVisualizer viz in visualizers)
+            foreach (UnitVisualizer viz in visualizers.OrderByDescending(SavedSlot))
             {
                 if (!(viz is InterfaceState_Visualizer))
                     continue;
@@ -202,8 +203,8 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
                 InterfaceState_Visualizer vis = viz as InterfaceState_Visualizer;
                 LinkedList<InterfaceState_Visualizer> targetList = null;
                 string key = vis.UniqueKey;
-                // Only list membership is read from the snapshot. Stored slot numbers are not
-                // used, and AddFirst leaves each list in reverse order of the visualizers array.
+                // Taken from the highest stored slot number down, so AddFirst leaves each list in
+                // slot order.
                 if (save.invLBVisSlots.ContainsKey(key))
                     targetList = invObjsLeft;
                 else if (save.invRBVisSlots.ContainsKey(key))
@@ -266,6 +267,19 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
                 i++;
             }
         }
+    }
+
+    /// <summary>
+    /// The slot number the pending snapshot stored for the item, 0 when it stored none.
+    /// </summary>
+    private static int SavedSlot(UnitVisualizer viz)
+    {
+        int slot = 0;
+        InterfaceState_Visualizer vis = viz as InterfaceState_Visualizer;
+        if (vis != null && !save.invLBVisSlots.TryGetValue(vis.UniqueKey, out slot) &&
+            !save.invRBVisSlots.TryGetValue(vis.UniqueKey, out slot))
+            save.invVisSlots.TryGetValue(vis.UniqueKey, out slot);
+        return slot;
     }
 
     public HLMNodeBase[] GetHoverLockNodes()
