@@ -2045,13 +2045,13 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
         }
 
         // Updating the counter requires iSpyCounterString, created by EnableISpyPanel. When no
-        // entries were added, the counter is removed instead.
+        // entries were added, the counter is removed instead, if it is still there.
         if (!counterFlushed)
         {
             iSpyCounterString.iSpyString.Text = counter.ToString();
             UpdateIspyStringsPositions();
         }
-        else
+        else if (iSpyCounterString != null)
         {
             iSpyCounterString.FlushSelf();
             iSpyCounterString = null;
