@@ -7,7 +7,7 @@ using UnityEngine;
 /// the charge (unarming, or arming again) drains the indicator over the show/hide time unless
 /// noUnarmEffect is set.
 /// </summary>
-public class ChargeButton : ButtonBase
+public class ChargeButton : SimpleButton
 {
     public enum Status
     {
