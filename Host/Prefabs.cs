@@ -206,6 +206,8 @@ public static class Prefabs {
 		hud.inventoryDisableYShift = -0.25f;
 		hud.inventoryHideYShift = -0.2f;
 		hud.ispyDisableYShift = -0.3f;
+		hud.ispyReachableColor = Color.white;
+		hud.ispyNotReahableColor = Color.gray;
 		hud.ISpyHopEffectPrefab = hop;
 		hud.ISpyPuffEffectPrefab = puff;
 		hud.HintEffectPrefab = hint;
