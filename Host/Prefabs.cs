@@ -369,13 +369,16 @@ public static class Prefabs {
 		gs.cameraNearPlane = 0.3f;
 		gs.cameraFarPlane = 100f;
 		gs.cameraPos = new Vector3(0f, 0f, -10f);
-		gs.gameSceneLock = Node(root, "GameScene");
+		HLMNode sceneLock = Node(root, "GameScene");
+		// GameScene attaches its lock to the port itself, at its transitions.
+		sceneLock.autoConnect = false;
+		gs.gameSceneLock = sceneLock;
 		return gs;
 	}
 
 	/// <summary>
-	/// Fills the GameScene's lists from what was built under it, and leaves its top objects
-	/// inactive: GameScene activates them from childrenSt.
+	/// Fills the GameScene's lists from what was built under it. Like a saved prefab, the scene is
+	/// active: its scripts wake when it is instantiated, then DeactivateOnLoad hides it until Activate.
 	/// </summary>
 	public static GameScene Seal(GameScene gs) {
 		gs.visualizers = gs.GetComponentsInChildren<UnitVisualizer>(true);
@@ -390,8 +393,6 @@ public static class Prefabs {
 		gs.childrenSt = new bool[all.Count];
 		for(int i = 0; i < all.Count; i++)
 			gs.childrenSt[i] = true;
-		foreach(GameObject go in UnitVisualizer.GetTopChildren(gs.transform))
-			go.SetActive(false);
 		return gs;
 	}
 
