@@ -352,7 +352,7 @@ public class ImagePuzzleGame : MiniGameBase, IInputSlave
         bool emptySpace = true;
 
         var lookupY = y - 0.258f * iteration;
-        if (lookupY <= -0.645f)
+        if (lookupY <= -0.64f)
         {
             return 0;
         }
