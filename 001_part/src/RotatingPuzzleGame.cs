@@ -62,6 +62,7 @@ public class RotatingPuzzleGame : MiniGameBase, IInputSlave
         if (saveData != null)
         {
             // this state has been played before
+            centerContainer.rotation = saveData.rotation;
             for (int i = 0; i < saveData.piecesPositions.Length; i++)
             {
                 pieces[i].position = saveData.piecesPositions[i];
@@ -78,8 +79,11 @@ public class RotatingPuzzleGame : MiniGameBase, IInputSlave
                 {
                     pieces[i].parent = centerContainer;
                 }
+                else
+                {
+                    pieces[i].parent = detachedContainer;
+                }
             }
-            centerContainer.rotation = saveData.rotation;
         }
         else
         {
