@@ -43,7 +43,6 @@ public class AngelsGame : MiniGameBase, IInputSlave {
 	public override bool PuzzleInit(int state) {
 		saveData = (SaveData)saveDataManager.LoadData();
 		if (saveData != null) {
-			resetCells();
 			// -1 marks an empty cell.
 			for (var i = 0; i < saveData.cellsItemsIndexes.Length; i++) {
 				var itemIndex = saveData.cellsItemsIndexes[i];

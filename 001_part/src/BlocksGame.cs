@@ -415,7 +415,7 @@ public class BlocksGame : MiniGameBase, IInputSlave
 		{
 			BoxCollider boxCollider = content[i];
 			Bounds bounds = boxCollider.bounds;
-			if (bounds.max.x > imageBounds.x || bounds.min.x < imageBounds.xMax || bounds.min.y < imageBounds.y || bounds.max.y > imageBounds.yMax)
+			if (bounds.max.x > imageBounds.xMax || bounds.min.x < imageBounds.x || bounds.min.y < imageBounds.y || bounds.max.y > imageBounds.yMax)
 			{
 				result = false;
 				break;

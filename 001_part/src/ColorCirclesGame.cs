@@ -1,3 +1,4 @@
+using System.Globalization;
 using CodeStage.Tools.Extensions;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
@@ -69,8 +70,8 @@ public class ColorCirclesGame : MiniGameBase, IInputSlave {
 				// absorbs float noise. Slot 0 is +x, 1 is +y, 2 is -x and 3 is -y. A child at any
 				// other offset gets no slot.
 				var diaPos = childTr.transform.localPosition;
-				var x = diaPos.x.ToString("0.000");
-				var y = diaPos.y.ToString("0.000");
+				var x = diaPos.x.ToString("0.000", CultureInfo.InvariantCulture);
+				var y = diaPos.y.ToString("0.000", CultureInfo.InvariantCulture);
 				if (x == "0.157") {
 					ciircle.AttachDiamond(diamond, 0, false);
 				} else if (x == "-0.157") {
