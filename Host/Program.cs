@@ -151,7 +151,7 @@ public static class Host {
 
 	/// <summary>
 	/// The screen point of an active object by name. An object with an enabled collider is taken
-	/// through the camera whose ray at the collider's centre hits that collider first (closeup,
+	/// through the enabled camera whose ray at the collider's centre hits that collider first (closeup,
 	/// scene, then interface camera); one without a collider (HUD buttons, inventory items) is seen
 	/// by the interface camera.
 	/// </summary>
@@ -169,7 +169,7 @@ public static class Host {
 			if(!col.enabled)
 				continue;
 			foreach(MonoBehaviour owner in new MonoBehaviour[] { CloseupCamera.Instance, SceneCamera.Instance, InterfaceCamera.Instance }) {
-				if(owner == null)
+				if(owner == null || !owner.camera.enabled)
 					continue;
 				Camera cam = owner.camera;
 				point = cam.WorldToScreenPoint(col.bounds.center);
