@@ -2037,7 +2037,7 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
             iSpyCounterString.iSpyString.Text = counter.ToString();
             UpdateIspyStringsPositions();
         }
-        else
+        else if (iSpyCounterString != null)
         {
             iSpyCounterString.FlushSelf();
             iSpyCounterString = null;
