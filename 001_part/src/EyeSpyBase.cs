@@ -408,7 +408,7 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	{
 		Vector3 V3 = cam.WorldToScreenPoint (b.min);
 		Vector3 v32 = cam.WorldToScreenPoint (b.max);
-		return new Rect (v32.x, V3.y, Mathf.Abs (v32.x - V3.x), Mathf.Abs (v32.y - V3.y));
+		return new Rect (V3.x, V3.y, Mathf.Abs (v32.x - V3.x), Mathf.Abs (v32.y - V3.y));
 	}
 	
 	/// <summary>
