@@ -726,8 +726,8 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	private void HideObjectOnSkipCallback (TweenEvent p_callbackData)
 	{
 		Transform response = (Transform)((object[])p_callbackData.parms) [0];
-		// Skip changes are not saved individually, but each hide still runs the finish check.
-		ShowObject (response, false, false, false, true);
+		// Skip changes are not saved individually, and the finish is left to AfterEyeSpySkipped.
+		ShowObject (response, false, false, false, false);
 		TryChangeCollectableItemState (response, Interface.ISpyObjectState.Collected);
 	}
 	
