@@ -53,10 +53,10 @@ public class EyeSpyBrooch : EyeSpyBase {
             symbolsQueue = saveData.symbolsQueue;
             puzzleSolved = saveData.puzzleSolved;
             if ( puzzleSolved ) {
-                ShowObject(broochHider, false);
+                ShowObject(broochHider, false, true, false);
             }
             for ( int i = 0; i < showHideObjects.Count; i++ ) {
-                ShowObject(showHideObjects[i], saveData.renderedObjects[i]);
+                ShowObject(showHideObjects[i], saveData.renderedObjects[i], true, false);
             }
             for ( int i = 0; i < collectableItems.Length; i++ ) {
                 collectableItems[i].state = (Interface.ISpyObjectState)saveData.collectableItemsStates[i];

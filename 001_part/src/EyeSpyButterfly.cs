@@ -87,7 +87,7 @@ public class EyeSpyButterfly: EyeSpyBase
 			UpdatePuzzleState();
 			for (int i = 0; i < showHideObjects.Count; i++)
 			{
-				ShowObject(showHideObjects[i], saveData.renderedObjects[i]); // just pass instantly w/o arguments recheck
+				ShowObject(showHideObjects[i], saveData.renderedObjects[i], true, false); // just pass instantly w/o arguments recheck
 			}
 			for (int i = 0; i < collectableItems.Length; i++)
 			{
@@ -150,10 +150,10 @@ public class EyeSpyButterfly: EyeSpyBase
 	/// </summary>
 	private void UpdatePuzzleState()
 	{
-		ShowObject(puzzleObject, puzzleSolved);
+		ShowObject(puzzleObject, puzzleSolved, false, false);
 		for (int i = 0; i < puzzleItems.Length; i++)
 		{
-			ShowObject(puzzleItems[i].CachedTransform, !puzzleSolved);
+			ShowObject(puzzleItems[i].CachedTransform, !puzzleSolved, false, false);
 		}
 	}
 	

@@ -113,7 +113,7 @@ public class EyeSpyChest: EyeSpyBase
 			}
 			for (int i = 0; i < showHideObjects.Count; i++)
 			{
-				ShowObject(showHideObjects[i], saveData.renderedObjects[i]); // just pass instantly w/o arguments recheck
+				ShowObject(showHideObjects[i], saveData.renderedObjects[i], true, false); // just pass instantly w/o arguments recheck
 			}
 			for (int i = 0; i < collectableItems.Length; i++)
 			{
