@@ -223,6 +223,7 @@ public class EyeSpyBox : EyeSpyBase
 			boxCrystalls[i].Activated = false;
 		}
 		crystallsQueue = string.Empty;
+		SaveGame();
 		master.gameSceneLock.IsLocked = false;
 	}
 	private void PuzzleSolved()

@@ -166,6 +166,7 @@ public class EyeSpyBrooch : EyeSpyBase {
             broochSymbols[i].Activated = false;
         }
         symbolsQueue = string.Empty;
+        SaveGame();
         master.gameSceneLock.IsLocked = false;
     }
 
