@@ -231,10 +231,10 @@ public class EyeSpyFish : EyeSpyBase
 	{
 		// Input stays locked during the 0.3s tween; OnReturnDraggablePuzzleItemCompleteCallback
 		// releases it.
-		master.gameSceneLock.IsLocked = true;
 		// Vector3.zero is read as "no start position recorded".
 		if(visibleItems[item] && puzzleItemOriginalPosition != Vector3.zero)
 		{
+			master.gameSceneLock.IsLocked = true;
 			// One TweenParms is created once and reused for every return; AutoKill disposes each
 			// tween when it finishes.
 			if(tweenParams == null)
