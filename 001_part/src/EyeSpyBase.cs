@@ -408,7 +408,7 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	{
 		Vector3 V3 = cam.WorldToScreenPoint (b.min);
 		Vector3 v32 = cam.WorldToScreenPoint (b.max);
-		return new Rect (v32.x, V3.y, Mathf.Abs (v32.x - V3.x), Mathf.Abs (v32.y - V3.y));
+		return new Rect (V3.x, V3.y, Mathf.Abs (v32.x - V3.x), Mathf.Abs (v32.y - V3.y));
 	}
 	
 	/// <summary>
@@ -726,8 +726,8 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	private void HideObjectOnSkipCallback (TweenEvent p_callbackData)
 	{
 		Transform response = (Transform)((object[])p_callbackData.parms) [0];
-		// Skip changes are not saved individually, but each hide still runs the finish check.
-		ShowObject (response, false, false, false, true);
+		// Skip changes are not saved individually, and the finish is left to AfterEyeSpySkipped.
+		ShowObject (response, false, false, false, false);
 		TryChangeCollectableItemState (response, Interface.ISpyObjectState.Collected);
 	}
 	
