@@ -105,9 +105,9 @@ public abstract class World : IDisposable {
 		}
 	}
 
-	/// <summary> The scene is current and its transition has ended (its lock is open). </summary>
+	/// <summary> The scene is current and its transition has ended: its lock is on the port and open. </summary>
 	public static bool Arrived(string scene) {
-		return Scene == scene && !Interface.Instance.currentScene.gameSceneLock.IsLocked;
+		return Scene == scene && !HLMNodeBase.FindNode("GameScene").IsLocked;
 	}
 
 	public static LogicalUnit Unit(string name) {
