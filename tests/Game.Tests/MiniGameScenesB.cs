@@ -40,14 +40,8 @@ public static class MiniGameScenesB {
 		return def;
 	}
 
-	/// <summary>
-	/// Seal leaves the top objects inactive; the game's is made active again, so that the game and
-	/// its pieces wake together when the scene is instantiated, as a Unity prefab saved active does
-	/// (the games' Awake looks up their active children).
-	/// </summary>
 	static void Seal(Component game) {
 		Prefabs.Seal(game.GetComponentInParent<GameScene>());
-		game.gameObject.SetActive(true);
 	}
 
 	static GameObject Piece(GameObject parent, string name, float x, float y, float w, float z = 0f) {
