@@ -294,9 +294,13 @@ public static class Prefabs {
 		sp.promoPopup = m;
 	}
 
-	/// <summary> The tutorial popups, built inactive: Show activates them. </summary>
+	/// <summary>
+	/// The tutorial popups, built inactive: Show activates them. They place themselves with offsets
+	/// of about a hundred pixels (TutorialPopupAdvanced), so a unit of theirs is 100 of the 768 pixels.
+	/// </summary>
 	static void Tutorials(GameObject root) {
 		TutorialPopups tp = Add<TutorialPopups>(root, "TutorialPopups", 0f, 0f, -0.8f);
+		tp.transform.localScale = Vector3.one / 7.68f;
 		tp.tutorialPopupSimple = TutorialPopup<TutorialPopupSimple>(tp.gameObject, "TutorialSimple");
 		tp.tutorialPopupAdvancedSmall = TutorialPopup<TutorialPopupAdvanced>(tp.gameObject, "TutorialSmall");
 		tp.tutorialPopupAdvancedMedium = TutorialPopup<TutorialPopupAdvanced>(tp.gameObject, "TutorialMedium");
