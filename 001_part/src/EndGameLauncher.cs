@@ -75,7 +75,8 @@ public class EndGameLauncher : GameSceneBaseComponent, ISceneActivationEventsRec
 					Application.Quit();
 				}
 
-				chapterConfig = GameConfig.Instance.globalChapterConfig;
+				chapterConfig = new ChapterConfig();
+				chapterConfig.startupScene = GameConfig.Instance.globalChapterConfig.startupScene;
 
 				// Clearing these forces the inline preload in stages 4 and 5.
 				chapterConfig.loaderScene = null;
