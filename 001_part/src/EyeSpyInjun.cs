@@ -66,8 +66,8 @@ public class EyeSpyInjun : EyeSpyBase
 				{
 					// Saved arrays are indexed against the current arrays, so they must be no
 					// longer than puzzleItems, showHideObjects, collectableItems and pairs.
-					ShowObject(puzzleItems[i].foundItem, saveData.puzzleItemsFound[i]);
-					ShowObject(puzzleItems[i].itemToFind, !saveData.puzzleItemsFound[i]);
+					ShowObject(puzzleItems[i].foundItem, saveData.puzzleItemsFound[i], true, false);
+					ShowObject(puzzleItems[i].itemToFind, !saveData.puzzleItemsFound[i], true, false);
 				}
 			}
 
@@ -77,7 +77,7 @@ public class EyeSpyInjun : EyeSpyBase
 			// set the rendered object values
 			for (int i = 0; i < showHideObjects.Count; ++i)
 			{
-				ShowObject(showHideObjects[i], saveData.renderedObjects[i]);
+				ShowObject(showHideObjects[i], saveData.renderedObjects[i], true, false);
 			}
 
 			// set the collectable items values
@@ -153,7 +153,7 @@ public class EyeSpyInjun : EyeSpyBase
 	private void UpdatePuzzleState()
 	{
 		// change the puzzle object default values 
-		ShowObject(puzzleObject, puzzleSolved, true);
+		ShowObject(puzzleObject, puzzleSolved, true, false);
 
 		// if solved - turn off all usable items and sign
 		if (puzzleSolved)
@@ -161,12 +161,12 @@ public class EyeSpyInjun : EyeSpyBase
 			// turn off the items
 			for (int i = 0; i < puzzleItems.Length; ++i)
 			{
-				ShowObject(puzzleItems[i].foundItem, false);
-				ShowObject(puzzleItems[i].itemToFind, false);
+				ShowObject(puzzleItems[i].foundItem, false, false, false);
+				ShowObject(puzzleItems[i].itemToFind, false, false, false);
 			}
 
 			// remove the base
-			ShowObject(puzzleBase, false);
+			ShowObject(puzzleBase, false, false, false);
 		}
 	}
 

@@ -80,8 +80,8 @@ public class EyeSpyKeys : EyeSpyBase {
                 // This is bounded by the saved length but also indexes puzzleItems, so puzzleItems
                 // must be at least as long as the save.
                 for (int i = 0; i < saveData.puzzleItemsFound.Length; i++) {
-                    ShowObject(puzzleItems[i].foundItem, saveData.puzzleItemsFound[i]);
-                    ShowObject(puzzleItems[i].itemToFind, !saveData.puzzleItemsFound[i]);
+                    ShowObject(puzzleItems[i].foundItem, saveData.puzzleItemsFound[i], true, false);
+                    ShowObject(puzzleItems[i].itemToFind, !saveData.puzzleItemsFound[i], true, false);
                 }
             }
             puzzle2Solved = saveData.puzzle2Solved;
@@ -89,12 +89,12 @@ public class EyeSpyKeys : EyeSpyBase {
                 UpdatePuzzle2State();
             } else {
                 for (int i = 0; i < saveData.puzzle2ItemsFound.Length; i++) {
-                    ShowObject(puzzle2Items[i].foundItem, saveData.puzzle2ItemsFound[i]);
-                    ShowObject(puzzle2Items[i].itemToFind, !saveData.puzzle2ItemsFound[i]);
+                    ShowObject(puzzle2Items[i].foundItem, saveData.puzzle2ItemsFound[i], true, false);
+                    ShowObject(puzzle2Items[i].itemToFind, !saveData.puzzle2ItemsFound[i], true, false);
                 }
             }
             for (int i = 0; i < showHideObjects.Count; i++) {
-                ShowObject(showHideObjects[i], saveData.renderedObjects[i]);
+                ShowObject(showHideObjects[i], saveData.renderedObjects[i], true, false);
             }
 			for (int i = 0; i < collectableItems.Length; i++) {
                 // The state is stored as its int value, so the order of the enum values must stay
@@ -143,24 +143,24 @@ public class EyeSpyKeys : EyeSpyBase {
 	}
 
     private void UpdatePuzzleState() {
-        ShowObject(puzzleObject, puzzleSolved);
+        ShowObject(puzzleObject, puzzleSolved, false, false);
         if ( puzzleSolved ) {
             for ( int i = 0; i < puzzleItems.Length; i++ ) {
-                ShowObject(puzzleItems[i].foundItem, false, false);
-                ShowObject(puzzleItems[i].itemToFind, false);
+                ShowObject(puzzleItems[i].foundItem, false, false, false);
+                ShowObject(puzzleItems[i].itemToFind, false, false, false);
             }
-            ShowObject(puzzleBase, false);
+            ShowObject(puzzleBase, false, false, false);
         }
     }
 
     private void UpdatePuzzle2State() {
-        ShowObject(puzzle2Object, puzzle2Solved);
+        ShowObject(puzzle2Object, puzzle2Solved, false, false);
         if (puzzle2Solved) {
             for (int i = 0; i < puzzle2Items.Length; i++) {
-                ShowObject(puzzle2Items[i].foundItem, false, false);
-                ShowObject(puzzle2Items[i].itemToFind, false);
+                ShowObject(puzzle2Items[i].foundItem, false, false, false);
+                ShowObject(puzzle2Items[i].itemToFind, false, false, false);
             }
-            ShowObject(puzzle2Base, false);
+            ShowObject(puzzle2Base, false, false, false);
         }
     }
 

@@ -85,13 +85,13 @@ public class EyeSpyPlate: EyeSpyBase
 			{
 				for (int i = 0; i < saveData.puzzleItemsFound.Length; i++)
 				{
-					ShowObject(puzzleItems[i].foundItem, saveData.puzzleItemsFound[i]);
-					ShowObject(puzzleItems[i].itemToFind, !saveData.puzzleItemsFound[i]);
+					ShowObject(puzzleItems[i].foundItem, saveData.puzzleItemsFound[i], true, false);
+					ShowObject(puzzleItems[i].itemToFind, !saveData.puzzleItemsFound[i], true, false);
 				}
 			}
 			for (int i = 0; i < showHideObjects.Count; i++)
 			{
-				ShowObject(showHideObjects[i], saveData.renderedObjects[i]); // just pass instantly w/o arguments recheck
+				ShowObject(showHideObjects[i], saveData.renderedObjects[i], true, false); // just pass instantly w/o arguments recheck
 			}
 			for (int i = 0; i < collectableItems.Length; i++)
 			{
@@ -142,15 +142,15 @@ public class EyeSpyPlate: EyeSpyBase
 	/// </summary>
 	private void UpdatePuzzleState()
 	{
-		ShowObject(puzzleObject, puzzleSolved);
+		ShowObject(puzzleObject, puzzleSolved, false, false);
 		if (puzzleSolved)
 		{
 			for (int i = 0; i < puzzleItems.Length; i++)
 			{
-				ShowObject(puzzleItems[i].foundItem, false, false);
-				ShowObject(puzzleItems[i].itemToFind, false);
+				ShowObject(puzzleItems[i].foundItem, false, false, false);
+				ShowObject(puzzleItems[i].itemToFind, false, false, false);
 			}
-			ShowObject(puzzleBase, false);
+			ShowObject(puzzleBase, false, false, false);
 		}
 
 	}
