@@ -294,12 +294,12 @@ public class EyeSpyInjun : EyeSpyBase
 	 */
 	private void ReturnDraggablePuzzleItem(Transform item)
 	{
-		// lock the scene input while we return the item
-		master.gameSceneLock.IsLocked = true;
-
 		// if the item is visible and we've stored it's original position - then we can tween it and return
 		if (visibleItems[item] && puzzleItemOriginalPosition != Vector3.zero)
 		{
+			// lock the scene input while we return the item
+			master.gameSceneLock.IsLocked = true;
+
 			// construct a base if necessary
 			if (null == tweenParams)
 			{

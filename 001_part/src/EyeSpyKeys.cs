@@ -256,12 +256,13 @@ public class EyeSpyKeys : EyeSpyBase {
     }
 	
 	/// <summary>
-	/// The scene is locked here and unlocked only by the tween's completion callback. Vector3.zero
-	/// counts as "no stored position", so a piece that starts at the origin is not tweened back.
+	/// The scene is locked only while the return tween runs, and its completion callback unlocks
+	/// it. Vector3.zero counts as "no stored position", so a piece that starts at the origin is not
+	/// tweened back.
 	/// </summary>
 	private void ReturnDraggablePuzzleItem(Transform item) {
-		master.gameSceneLock.IsLocked = true;
 		if (visibleItems[item] && puzzleItemOriginalPosition != Vector3.zero) {
+			master.gameSceneLock.IsLocked = true;
 			// The parameters are built once and reused. Each call adds its own position target,
 			// and AutoKill removes the tween after it finishes.
 			if (tweenParams == null) {

@@ -227,11 +227,11 @@ public class EyeSpyPlate: EyeSpyBase
 
 	private void ReturnDraggablePuzzleItem(Transform item)
 	{
-		// Locks the scene until the return tween's callback unlocks it.
-		master.gameSceneLock.IsLocked = true;
 		// Vector3.zero is treated as "no start position recorded".
 		if (visibleItems[item] && puzzleItemOriginalPosition != Vector3.zero)
 		{
+			// Locks the scene until the return tween's callback unlocks it.
+			master.gameSceneLock.IsLocked = true;
 			// Created once and reused for later returns.
 			if (tweenParams == null)
 			{
