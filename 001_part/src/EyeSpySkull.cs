@@ -346,6 +346,7 @@ public class EyeSpySkull : EyeSpyBase
 			this.skullDiamonds[i].Activated = false;
 		}
 		this.symbolsQueue = string.Empty; //empty symbols queue
+		SaveGame();
 		master.gameSceneLock.IsLocked = false;
 	}
 
