@@ -393,6 +393,7 @@ public class EyeSpyInjun : EyeSpyBase
 
 				// play the puzzle solved sound
 				AudioManager.InvokePlay(puzzleSolvedSound);
+				OnPuzzleSolved();
 
 				// save and commit the save file
 				SaveGame(true);

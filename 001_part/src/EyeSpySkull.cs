@@ -322,6 +322,7 @@ public class EyeSpySkull : EyeSpyBase
 				{
 					puzzleSolved = true;
 					ShowObject(puzzleObject, puzzleSolved, true, false, true, false);
+					OnPuzzleSolved();
 					// This also empties the queue, so the committed save holds an empty queue and
 					// puzzleSolved set to true.
 					DeactivateDiamonds();
