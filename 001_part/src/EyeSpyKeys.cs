@@ -172,8 +172,8 @@ public class EyeSpyKeys : EyeSpyBase {
         bool result = false;
         if (hitObject == puzzle2Object) {
             if (puzzle2Solved && AllowedToPickObject(hitObject)) {
-				ShowObject(hitObject, false, false, true);
 				TryChangeCollectableItemState(hitObject, Interface.ISpyObjectState.Collected);
+				ShowObject(hitObject, false, false, true);
                 result = true;
 			}
         }
