@@ -151,3 +151,35 @@ public static class EyeSpyScenes {
 		return lines;
 	}
 }
+
+/// <summary> An eye-spy test: the game to chapter 1 and into the puzzle's closeup, and its end. </summary>
+public abstract class EyeSpyWorld : World {
+	protected static bool Locked {
+		get { return Interface.Instance.currentScene.gameSceneLock.IsLocked; }
+	}
+
+	protected static T Get<T>(string name) where T : Component {
+		return GameObject.Find(name).GetComponent<T>();
+	}
+
+	/// <summary> The game to chapter 1, the puzzle's unit into the logic, and into the closeup. </summary>
+	protected void Start(EyeSpyBase puzzle, params string[] states) {
+		EyeSpyScenes.Seal(puzzle);
+		Boot();
+		PlayFirstRun();
+		EyeSpyScenes.Load(puzzle.unitName, states);
+		EyeSpyScenes.Enter();
+	}
+
+	/// <summary> Collects what is left; the end moves the unit to "solved" and closes the closeup. </summary>
+	protected void Finish(string unit, params string[] left) {
+		foreach(string name in left) {
+			Click(name);
+			Run(1.2f);
+			Assert.False(EyeSpyScenes.Shown(name), name + " not collected");
+		}
+		Assert.True(RunUntil(() => Arrived("01_01_00"), 10f), "the closeup stayed: " + Scene);
+		Assert.Equal("solved", Unit(unit).CurrentState.name);
+		Assert.Empty(Exceptions);
+	}
+}

@@ -9,39 +9,10 @@ using Xunit;
 /// and drags through the stand-in's mouse, InputHelper and the game's raycasts; each leaves and
 /// re-enters mid-puzzle, and the finish moves the unit on and closes the closeup.
 /// </summary>
-public class EyeSpyTests : World {
-	static bool Locked {
-		get { return Interface.Instance.currentScene.gameSceneLock.IsLocked; }
-	}
-
-	static T Get<T>(string name) where T : Component {
-		return GameObject.Find(name).GetComponent<T>();
-	}
-
-	/// <summary> The game to chapter 1, the puzzle's unit into the logic, and into the closeup. </summary>
-	void Start(EyeSpyBase puzzle, params string[] states) {
-		EyeSpyScenes.Seal(puzzle);
-		Boot();
-		PlayFirstRun();
-		EyeSpyScenes.Load(puzzle.unitName, states);
-		EyeSpyScenes.Enter();
-	}
-
+public class EyeSpyTests : EyeSpyWorld {
 	static void Clicks(string prefix, params int[] which) {
 		foreach(int i in which)
 			Click(prefix + i);
-	}
-
-	/// <summary> Collects what is left; the end moves the unit to "solved" and closes the closeup. </summary>
-	void Finish(string unit, params string[] left) {
-		foreach(string name in left) {
-			Click(name);
-			Run(1.2f);
-			Assert.False(EyeSpyScenes.Shown(name), name + " not collected");
-		}
-		Assert.True(RunUntil(() => Arrived("01_01_00"), 10f), "the closeup stayed: " + Scene);
-		Assert.Equal("solved", Unit(unit).CurrentState.name);
-		Assert.Empty(Exceptions);
 	}
 
 	static EyeSpyBox Box(int n) {
