@@ -14,7 +14,6 @@ namespace UnityEngine
 	{
 		Default = 0,
 		Once = 1,
-		Clamp = 1,
 		Loop = 2,
 		PingPong = 4,
 		ClampForever = 8
@@ -148,9 +147,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void CrossFade(string animation) { Play(animation); }
-		public void CrossFade(string animation, float fadeLength) { Play(animation); }
-
 		public AnimationState CrossFadeQueued(string animation) { return PlayQueued(animation); }
 
 		// A copy of the state that starts when the others have finished (or now if none plays).
@@ -171,12 +167,6 @@ namespace UnityEngine
 		public void Stop()
 		{
 			foreach (AnimationState s in states.ToArray()) StopState(s);
-		}
-
-		public void Stop(string name)
-		{
-			AnimationState s = this[name];
-			if (s != null) StopState(s);
 		}
 
 		// There are no curves to apply: the states' times are the pose.
@@ -245,15 +235,6 @@ namespace UnityEngine
 		{
 			playing = true;
 			if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) p.playing = true;
-		}
-
-		public void Stop()
-		{
-			foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true))
-			{
-				p.playing = false;
-				p.time = 0f;
-			}
 		}
 
 		// There are no particles to clear.

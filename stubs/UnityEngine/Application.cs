@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		internal static int w = 1024, h = 768;
 		internal static bool full;
-		internal static Resolution[] modes;
 
 		public static int width { get { return w; } }
 		public static int height { get { return h; } }
@@ -16,8 +15,8 @@ namespace UnityEngine
 
 		public static Resolution currentResolution { get { return new Resolution { width = w, height = h }; } }
 
-		// The driver's list, or just the current size.
-		public static Resolution[] resolutions { get { return modes ?? new[] { currentResolution }; } }
+		// Just the current size.
+		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
@@ -31,20 +30,8 @@ namespace UnityEngine
 			w = 1024;
 			h = 768;
 			full = false;
-			modes = null;
 			showCursor = true;
 		}
-	}
-
-	public enum RuntimePlatform
-	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
-		IPhonePlayer = 8,
-		Android = 11,
-		LinuxPlayer = 13
 	}
 
 	public static class Application
@@ -57,7 +44,6 @@ namespace UnityEngine
 		public static string streamingAssetsPath { get { return streaming; } }
 		public static string persistentDataPath { get { return persistent; } }
 		public static bool isEditor { get { return false; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
 		// Recorded for the driver; the Host decides when to stop.
 		public static void Quit() { quitRequested = true; }
@@ -74,9 +60,7 @@ namespace UnityEngine
 
 	public enum DeviceType
 	{
-		Unknown = 0,
 		Handheld = 1,
-		Console = 2,
 		Desktop = 3
 	}
 

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: audio sources and clips that keep play state and time (no sound is output).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -8,7 +7,7 @@ namespace UnityEngine
 	{
 		internal float clipLength;
 
-		// The driver sets the length of a clip it makes (StandInDriver.SetLength).
+		// The length of the samples it was made with.
 		public float length { get { return clipLength; } }
 
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream)
@@ -20,9 +19,7 @@ namespace UnityEngine
 	public sealed class AudioSource : Behaviour
 	{
 		[NonSerialized] bool playing;
-		[NonSerialized] bool paused;
 		[NonSerialized] float playTime;
-		[NonSerialized] internal readonly List<KeyValuePair<AudioClip, float>> oneShots = new List<KeyValuePair<AudioClip, float>>();
 
 		public AudioClip clip { get; set; }
 		float vol = 1f;
@@ -37,7 +34,7 @@ namespace UnityEngine
 		public bool bypassListenerEffects { get; set; }
 		public bool bypassReverbZones { get; set; }
 
-		public bool isPlaying { get { return playing && !paused; } }
+		public bool isPlaying { get { return playing; } }
 
 		public float time
 		{
@@ -56,23 +53,12 @@ namespace UnityEngine
 			if (clip == null) return;
 			if (!playing) playTime = 0f;
 			playing = true;
-			paused = false;
 		}
 
 		public void Stop()
 		{
 			playing = false;
-			paused = false;
 			playTime = 0f;
-		}
-
-		public void Pause() { if (playing) paused = true; }
-
-		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
-			if (clip != null) oneShots.Add(new KeyValuePair<AudioClip, float>(clip, 0f));
 		}
 
 		internal override void EngineEnable()
@@ -83,22 +69,14 @@ namespace UnityEngine
 		internal override void EngineDisable()
 		{
 			Stop();
-			oneShots.Clear();
 		}
 
 		// The clip ends when its length is over, unless it loops.
 		internal override void EngineTick(float deltaTime)
 		{
-			float dt = deltaTime * Math.Abs(pitch);
-			for (int i = oneShots.Count - 1; i >= 0; i--)
-			{
-				float t = oneShots[i].Value + dt;
-				if (t >= oneShots[i].Key.length) oneShots.RemoveAt(i);
-				else oneShots[i] = new KeyValuePair<AudioClip, float>(oneShots[i].Key, t);
-			}
-			if (!playing || paused) return;
+			if (!playing) return;
 			if (clip == null) { Stop(); return; }
-			playTime += dt;
+			playTime += deltaTime * Math.Abs(pitch);
 			if (playTime < clip.length) return;
 			if (loop && clip.length > 0f) playTime %= clip.length;
 			else Stop();

@@ -12,12 +12,7 @@ namespace UnityEngine
 		static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 		static readonly object Skip = new object();
 
-		internal static Object Instantiate(Object original, Transform parent)
-		{
-			return Instantiate(original, parent, false, Vector3.zero, Quaternion.identity);
-		}
-
-		internal static Object Instantiate(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
+		internal static Object Instantiate(Object original)
 		{
 			if ((object)original == null || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject src = original as GameObject ?? (original is Component ? ((Component)original).go : null);
@@ -28,8 +23,8 @@ namespace UnityEngine
 			GameObject copy = CopyTree(src, map);
 			copy.name = src.name + "(Clone)";
 			Transform ct = copy.transform;
-			ct.lpos = placed ? position : src.transform.position;
-			ct.lrot = placed ? rotation : src.transform.rotation;
+			ct.lpos = src.transform.position;
+			ct.lrot = src.transform.rotation;
 			foreach (KeyValuePair<object, object> p in new List<KeyValuePair<object, object>>(map))
 			{
 				Component from = p.Key as Component;
@@ -39,7 +34,6 @@ namespace UnityEngine
 				CopyFields(from, to, from.GetType(), map);
 				to.AfterClone(from);
 			}
-			if (parent != null) ct.SetParent(parent, true);
 			if (copy.activeInHierarchy) ActivateTree(copy);
 			return (Object)map[original];
 		}

@@ -11,7 +11,7 @@ namespace UnityEngine
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		internal static readonly List<Component> components = new List<Component>();
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-		static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
+		static readonly List<Object> pendingDestroy = new List<Object>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
@@ -21,10 +21,7 @@ namespace UnityEngine
 		{
 			public MonoBehaviour target;
 			public MethodInfo method;
-			public string name;
 			public float time;
-			public float rate;
-			public bool cancelled;
 		}
 
 		enum Phase { Fixed, Normal, End }
@@ -62,17 +59,7 @@ namespace UnityEngine
 			MethodInfo m = FindMethod(mb.GetType(), name);
 			if (m == null) return;
 			IEnumerator e = Call(mb, m, null) as IEnumerator;
-			if (coroutine && e != null && !mb.destroyed) StartCoroutine(mb, e, null);
-		}
-
-		internal static IEnumerator CallForRoutine(MonoBehaviour mb, string name, object value)
-		{
-			for (Type t = mb.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (m.Name == name && m.GetParameters().Length == (value == null ? 0 : 1))
-						return Call(mb, m, value == null ? null : new[] { value }) as IEnumerator;
-			Debug.LogError("Coroutine '" + name + "' couldn't be started!");
-			return null;
+			if (coroutine && e != null && !mb.destroyed) StartCoroutine(mb, e);
 		}
 
 		// ---- activity ----
@@ -145,20 +132,18 @@ namespace UnityEngine
 
 		// ---- destruction ----
 
-		internal static void DestroyLater(Object obj, float t)
+		internal static void DestroyLater(Object obj)
 		{
 			if ((object)obj == null) return;
-			pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
+			pendingDestroy.Add(obj);
 		}
 
-		static void FlushDestroyed(bool all)
+		static void FlushDestroyed()
 		{
-			List<KeyValuePair<Object, float>> due = new List<KeyValuePair<Object, float>>();
-			pendingDestroy.RemoveAll(p => (all || p.Value <= Time.time) && Add(due, p));
-			foreach (KeyValuePair<Object, float> p in due) DestroyNow(p.Key);
+			Object[] due = pendingDestroy.ToArray();
+			pendingDestroy.Clear();
+			foreach (Object o in due) DestroyNow(o);
 		}
-
-		static bool Add<T>(List<T> list, T item) { list.Add(item); return true; }
 
 		internal static void DestroyNow(Object obj)
 		{
@@ -264,7 +249,7 @@ namespace UnityEngine
 
 		// ---- invokes ----
 
-		internal static void AddInvoke(MonoBehaviour mb, string name, float time, float rate)
+		internal static void AddInvoke(MonoBehaviour mb, string name, float time)
 		{
 			MethodInfo m = FindMethod(mb.GetType(), name);
 			if (m == null)
@@ -272,41 +257,21 @@ namespace UnityEngine
 				Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + name + " couldn't be called.");
 				return;
 			}
-			invokes.Add(new InvokeEntry { target = mb, method = m, name = name, time = Time.time + time, rate = rate });
-		}
-
-		internal static void CancelInvokes(MonoBehaviour mb, string name)
-		{
-			foreach (InvokeEntry e in invokes)
-				if (e.target == (object)mb && (name == null || e.name == name)) e.cancelled = true;
-			invokes.RemoveAll(e => e.cancelled);
-		}
-
-		internal static bool IsInvoking(MonoBehaviour mb, string name)
-		{
-			foreach (InvokeEntry e in invokes)
-				if (!e.cancelled && e.target == (object)mb && (name == null || e.name == name)) return true;
-			return false;
+			invokes.Add(new InvokeEntry { target = mb, method = m, time = Time.time + time });
 		}
 
 		static void RunInvokes()
 		{
 			List<InvokeEntry> due = invokes.FindAll(e => e.time <= Time.time);
+			invokes.RemoveAll(e => e.time <= Time.time);
 			due.Sort((a, b) => a.time.CompareTo(b.time));
 			foreach (InvokeEntry e in due)
-			{
-				if (e.cancelled) continue;
-				if (e.target.destroyed) { e.cancelled = true; continue; }
-				if (e.rate > 0f) e.time += e.rate;
-				else e.cancelled = true;
-				Call(e.target, e.method, null);
-			}
-			invokes.RemoveAll(e => e.cancelled);
+				if (!e.target.destroyed) Call(e.target, e.method, null);
 		}
 
 		// ---- coroutines ----
 
-		internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string name)
+		internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");
 			if (mb.destroyed || !mb.go.activeInHierarchy)
@@ -314,7 +279,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
 				return null;
 			}
-			Coroutine co = new Coroutine { owner = mb, routine = routine, methodName = name };
+			Coroutine co = new Coroutine { owner = mb };
 			co.stack.Push(routine);
 			coroutines.Add(co);
 			Step(co);
@@ -426,14 +391,14 @@ namespace UnityEngine
 			foreach (Component c in components.ToArray())
 				if (!c.destroyed && c.awoken && (c is Behaviour ? ((Behaviour)c).live : c.go.activeInHierarchy && !c.go.dying)) c.EngineTick(Time.deltaTime);
 			ForLive("LateUpdate", mb => mb.started);
-			FlushDestroyed(false);
+			FlushDestroyed();
 			List<Camera> cams = new List<Camera>(Live<Camera>());
 			cams.Sort((a, b) => a.depth.CompareTo(b.depth));
 			foreach (Camera cam in cams)
 				ForLive("OnPostRender", mb => mb.go == cam.go);
 			ForLive("OnGUI", null);
 			RunCoroutines(Phase.End);
-			FlushDestroyed(false);
+			FlushDestroyed();
 			objects.RemoveAll(o => o.destroyed);
 			components.RemoveAll(c => c.destroyed);
 			behaviours.RemoveAll(c => c.destroyed);
@@ -467,7 +432,7 @@ namespace UnityEngine
 					if (!go.destroyed && go.transform.parentTransform == null) DestroyNow(go);
 			foreach (Component c in components) c.destroyed = true;
 			foreach (GameObject go in objects) go.destroyed = true;
-			foreach (KeyValuePair<Object, float> p in pendingDestroy) p.Key.destroyed = true;
+			foreach (Object o in pendingDestroy) o.destroyed = true;
 			pendingDestroy.Clear();
 			objects.Clear();
 			components.Clear();

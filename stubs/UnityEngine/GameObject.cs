@@ -25,13 +25,9 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return tr; } }
-		public GameObject gameObject { get { return this; } }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
 		public int layer
 		{
@@ -83,8 +79,7 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && GetComponent(t) == null) AddComponent(t);
+				if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);
 			Engine.Wake(c);
@@ -100,35 +95,16 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components)
-				if (!c.destroyed && c.GetType().Name == type) return c;
-			return null;
-		}
-
 		public T[] GetComponents<T>() where T : Component { return Engine.Collect<T>(this, typeof(T), false, true, false); }
-		public Component[] GetComponents(Type type) { return Engine.Collect<Component>(this, type, false, true, false); }
-
-		public T GetComponentInChildren<T>() where T : Component { return (T)GetComponentInChildren(typeof(T)); }
-		public Component GetComponentInChildren(Type type)
-		{
-			Component[] all = Engine.Collect<Component>(this, type, true, false, false);
-			return all.Length > 0 ? all[0] : null;
-		}
 
 		public T[] GetComponentsInChildren<T>() where T : Component { return Engine.Collect<T>(this, typeof(T), true, false, false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return Engine.Collect<T>(this, typeof(T), true, includeInactive, false); }
-		public Component[] GetComponentsInChildren(Type type) { return Engine.Collect<Component>(this, type, true, false, false); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return Engine.Collect<Component>(this, type, true, includeInactive, false); }
 
-		public T GetComponentInParent<T>() where T : Component { return (T)GetComponentInParent(typeof(T)); }
-		public Component GetComponentInParent(Type type)
+		public T GetComponentInParent<T>() where T : Component
 		{
-			Component[] all = Engine.Collect<Component>(this, type, false, false, true);
+			T[] all = Engine.Collect<T>(this, typeof(T), false, false, true);
 			return all.Length > 0 ? all[0] : null;
 		}
-		public T[] GetComponentsInParent<T>(bool includeInactive) where T : Component { return Engine.Collect<T>(this, typeof(T), false, includeInactive, true); }
 
 		// By name, or by a path of names ("a/b/c"; a leading '/' starts at a root), among active scene objects.
 		public static GameObject Find(string name)

@@ -20,23 +20,14 @@ namespace UnityEngine
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
 		public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
-		public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
 		public static float Clamp01(float value) { return value < 0f ? 0f : value > 1f ? 1f : value; }
-		public static float Lerp(float from, float to, float t) { return from + (to - from) * Clamp01(t); }
 	}
 
 	public static class Random
 	{
 		static System.Random rng = new System.Random();
 
-		public static int seed
-		{
-			get { return seedValue; }
-			set { seedValue = value; rng = new System.Random(value); }
-		}
-		static int seedValue;
-
-		internal static void ResetState() { rng = new System.Random(); seedValue = 0; }
+		internal static void ResetState() { rng = new System.Random(); }
 
 		// The maximum is exclusive for ints; a range with max <= min gives min.
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }

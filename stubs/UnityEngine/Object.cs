@@ -44,35 +44,20 @@ namespace UnityEngine
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		// Destruction waits until the end of the frame, like Unity.
-		public static void Destroy(Object obj) { Engine.DestroyLater(obj, 0f); }
-		public static void Destroy(Object obj, float t) { Engine.DestroyLater(obj, t); }
-		public static void DestroyObject(Object obj) { Engine.DestroyLater(obj, 0f); }
-		public static void DestroyObject(Object obj, float t) { Engine.DestroyLater(obj, t); }
+		public static void Destroy(Object obj) { Engine.DestroyLater(obj); }
+		public static void DestroyObject(Object obj) { Engine.DestroyLater(obj); }
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Engine.DestroyNow(obj); }
 
 		// No level is ever loaded here, so every object already survives.
 		public static void DontDestroyOnLoad(Object target) { }
 
-		public static Object Instantiate(Object original) { return Cloner.Instantiate(original, null); }
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Instantiate(original, null, true, position, rotation);
-		}
+		public static Object Instantiate(Object original) { return Cloner.Instantiate(original); }
 
 		// The engine objects of the scene: active objects and the components on them (not prefabs).
 		public static Object FindObjectOfType(Type type)
 		{
 			foreach (Object o in Engine.SceneObjects(type)) return o;
 			return null;
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			List<Object> list = new List<Object>();
-			foreach (Object o in Engine.SceneObjects(type)) list.Add(o);
-			return list.ToArray();
 		}
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }

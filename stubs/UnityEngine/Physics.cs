@@ -28,8 +28,6 @@ namespace UnityEngine
 			return any;
 		}
 
-		public static bool Raycast(Ray ray, float distance, int layerMask) { RaycastHit h; return Raycast(ray, out h, distance, layerMask); }
-
 		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask)
 		{
 			List<RaycastHit> hits = new List<RaycastHit>();
@@ -56,10 +54,9 @@ namespace UnityEngine
 		}
 
 		// Slab test of a ray against an axis-aligned box; an origin inside the box is no hit.
-		internal static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float t, out int axis)
+		internal static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float t)
 		{
 			double tmin = double.NegativeInfinity, tmax = double.PositiveInfinity;
-			axis = -1;
 			t = 0f;
 			for (int i = 0; i < 3; i++)
 			{
@@ -70,7 +67,7 @@ namespace UnityEngine
 				}
 				double t1 = (min[i] - o[i]) / d[i], t2 = (max[i] - o[i]) / d[i];
 				if (t1 > t2) { double s = t1; t1 = t2; t2 = s; }
-				if (t1 > tmin) { tmin = t1; axis = i; }
+				if (t1 > tmin) tmin = t1;
 				if (t2 < tmax) tmax = t2;
 				if (tmin > tmax) return false;
 			}
@@ -120,14 +117,10 @@ namespace UnityEngine
 			Vector3 o = toLocal.MultiplyPoint3x4(ray.origin), d = toLocal.MultiplyVector(ray.direction);
 			Bounds b = LocalBox();
 			float t;
-			int axis;
-			if (!Physics.RayBox(o, d, b.min, b.max, out t, out axis) || t > distance) return false;
-			Vector3 n = Vector3.zero;
-			if (axis >= 0) n[axis] = d[axis] > 0 ? -1f : 1f;
+			if (!Physics.RayBox(o, d, b.min, b.max, out t) || t > distance) return false;
 			hit.m_collider = this;
 			hit.distance = t;
 			hit.point = ray.GetPoint(t);
-			hit.normal = toLocal.transpose.MultiplyVector(n).normalized;
 			return true;
 		}
 
@@ -170,7 +163,6 @@ namespace UnityEngine
 			hit.m_collider = this;
 			hit.distance = t;
 			hit.point = ray.GetPoint(t);
-			hit.normal = (hit.point - c).normalized;
 			return true;
 		}
 

@@ -9,7 +9,7 @@ namespace UnityEngine
 	{
 		bool enabledFlag = true;
 		Material[] mats = new Material[0];
-		// The local box of the missing mesh (a unit cube unless the driver sets it).
+		// The local box of the missing mesh: a unit cube.
 		internal Bounds meshBounds = new Bounds(Vector3.zero, Vector3.one);
 
 		public bool enabled { get { return enabledFlag; } set { enabledFlag = value; } }
@@ -97,7 +97,6 @@ namespace UnityEngine
 		Shader shaderValue;
 		int queue = -1;
 		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 		readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
 		readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
@@ -117,8 +116,6 @@ namespace UnityEngine
 			CopyPropertiesFromMaterial(source);
 		}
 
-		public Shader shader { get { return shaderValue; } set { shaderValue = value; } }
-
 		public int renderQueue
 		{
 			get { return queue >= 0 ? queue : shaderValue != null ? shaderValue.renderQueue : 2000; }
@@ -135,13 +132,6 @@ namespace UnityEngine
 			return colors.TryGetValue(propertyName, out c) ? c : Color.white;
 		}
 		public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
-
-		public float GetFloat(string propertyName)
-		{
-			float f;
-			return floats.TryGetValue(propertyName, out f) ? f : 0f;
-		}
-		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 
 		public Texture GetTexture(string propertyName)
 		{
@@ -169,7 +159,6 @@ namespace UnityEngine
 			shaderValue = mat.shaderValue;
 			queue = mat.queue;
 			foreach (KeyValuePair<string, Color> p in mat.colors) colors[p.Key] = p.Value;
-			foreach (KeyValuePair<string, float> p in mat.floats) floats[p.Key] = p.Value;
 			foreach (KeyValuePair<string, Texture> p in mat.textures) textures[p.Key] = p.Value;
 			foreach (KeyValuePair<string, Vector2> p in mat.offsets) offsets[p.Key] = p.Value;
 			foreach (KeyValuePair<string, Vector2> p in mat.scales) scales[p.Key] = p.Value;
@@ -189,11 +178,10 @@ namespace UnityEngine
 	public sealed class Shader : Object
 	{
 		static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
-		internal static bool supported = true;
 
 		Shader(string name) { this.name = name; }
 
-		// Every name is found; isSupported is what the driver says (true unless set).
+		// Every name is found and supported.
 		public static Shader Find(string name)
 		{
 			Shader s;
@@ -201,9 +189,9 @@ namespace UnityEngine
 			return s;
 		}
 
-		internal static void ResetState() { shaders.Clear(); supported = true; }
+		internal static void ResetState() { shaders.Clear(); }
 
-		public bool isSupported { get { return supported; } }
+		public bool isSupported { get { return true; } }
 		public int renderQueue { get { return 2000; } }
 	}
 
@@ -213,23 +201,11 @@ namespace UnityEngine
 
 	public enum FontStyle
 	{
-		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldAndItalic = 3
 	}
 
 	public enum TextAnchor
 	{
-		UpperLeft = 0,
-		UpperCenter = 1,
-		UpperRight = 2,
-		MiddleLeft = 3,
-		MiddleCenter = 4,
-		MiddleRight = 5,
-		LowerLeft = 6,
-		LowerCenter = 7,
-		LowerRight = 8
+		MiddleCenter = 4
 	}
 
 	public sealed class TextMesh : Component

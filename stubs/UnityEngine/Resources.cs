@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Resources from folders on disk (text assets, PNG textures) and prefabs the driver registers.
+// Stand-in for the Unity engine: Resources from folders on disk (text assets) and prefabs the driver registers.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,42 +32,21 @@ namespace UnityEngine
 		internal static readonly List<string> roots = new List<string>();
 		internal static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
 		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
-		static readonly string[] textExtensions = { ".xml", ".txt", ".bytes", ".xsd", ".json", ".csv", "" };
+		static readonly string[] textExtensions = { ".txt", ".bytes" };
 
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
-
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-
-		// A registered prefab (or its component of the type asked), else a text asset or a PNG texture
-		// found under one of the roots; the same file gives the same object until it is unloaded.
-		public static Object Load(string path, Type systemTypeInstance)
+		// A registered prefab, else a text asset found under one of the roots; the same file gives
+		// the same object until it is unloaded.
+		public static Object Load(string path)
 		{
 			path = path.Replace('\\', '/').Trim('/');
-			Type type = systemTypeInstance ?? typeof(Object);
 			GameObject prefab;
-			if (prefabs.TryGetValue(path, out prefab) && prefab != null)
-			{
-				if (type.IsAssignableFrom(typeof(GameObject))) return prefab;
-				if (typeof(Component).IsAssignableFrom(type) || type.IsInterface)
-				{
-					Component c = prefab.GetComponent(type);
-					if (c != null) return c;
-				}
-			}
+			if (prefabs.TryGetValue(path, out prefab) && prefab != null) return prefab;
 			foreach (string root in roots)
-			{
-				string file;
-				if (type.IsAssignableFrom(typeof(TextAsset)))
-					foreach (string ext in textExtensions)
-						if ((file = FindFile(root, path + ext)) != null) return Cached(file, path, () => new TextAsset(File.ReadAllBytes(file)));
-				if (type.IsAssignableFrom(typeof(Texture2D)) && (file = FindFile(root, path + ".png")) != null)
-					return Cached(file, path, () =>
-					{
-						Texture2D t = new Texture2D(2, 2);
-						t.LoadImage(File.ReadAllBytes(file));
-						return t;
-					});
-			}
+				foreach (string ext in textExtensions)
+				{
+					string file = FindFile(root, path + ext);
+					if (file != null) return Cached(file, path, () => new TextAsset(File.ReadAllBytes(file)));
+				}
 			return null;
 		}
 

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: the driver the Host and the tests use to run frames and feed the engine (the game never calls it).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,9 +15,6 @@ namespace UnityEngine
 			public readonly List<Vector3> vertices = new List<Vector3>();
 			public readonly List<Color> colors = new List<Color>();
 		}
-
-		// Every log line (Debug.Log* and exceptions in scripts), as it is printed.
-		public static event Action<LogType, string> Logged;
 
 		// One frame: input edges, Start, Update, invokes and coroutines, LateUpdate, OnPostRender, OnGUI, end of frame.
 		public static void Frame(float deltaTime) { Engine.Frame(deltaTime); }
@@ -40,8 +36,6 @@ namespace UnityEngine
 
 		public static void SetScreen(int width, int height, bool fullScreen) { Screen.SetResolution(width, height, fullScreen); }
 
-		public static void SetResolutions(Resolution[] resolutions) { Screen.modes = resolutions; }
-
 		public static void SetPaths(string dataPath, string streamingAssetsPath, string persistentDataPath)
 		{
 			Application.data = dataPath;
@@ -52,9 +46,9 @@ namespace UnityEngine
 		// A folder that Resources.Load reads (several may be added; the first that has the file wins).
 		public static void AddResourcesRoot(string folder) { Resources.roots.Add(folder); }
 
-		// Resources.Load(path) gives the prefab (or its component of the type asked). The prefab and
-		// everything later parented under it are assets: no messages, not found by Find. Register the
-		// root before adding scripts to the tree, or build it inactive.
+		// Resources.Load(path) gives the prefab. The prefab and everything later parented under it are
+		// assets: no messages, not found by Find. Register the root before adding scripts to the tree,
+		// or build it inactive.
 		public static void RegisterPrefab(string path, GameObject prefab)
 		{
 			Transform.MarkAsset(prefab);
@@ -63,14 +57,7 @@ namespace UnityEngine
 
 		public static void SetSystemInfo(string name, object value) { SystemInfo.values[name] = value; }
 
-		public static void SetShadersSupported(bool supported) { Shader.supported = supported; }
-
 		public static void SetLength(AnimationClip clip, float seconds) { clip.clipLength = seconds; }
-
-		public static void SetLength(AudioClip clip, float seconds) { clip.clipLength = seconds; }
-
-		// The local box of a renderer's (missing) mesh; Renderer.bounds is it in world space.
-		public static void SetMeshBounds(Renderer renderer, Bounds localBounds) { renderer.meshBounds = localBounds; }
 
 		public static bool QuitRequested { get { return Application.quitRequested; } }
 
@@ -83,8 +70,6 @@ namespace UnityEngine
 		internal static void Record(LogType type, string text)
 		{
 			logLines.Add(type == LogType.Log ? text : type + ": " + text);
-			Action<LogType, string> h = Logged;
-			if (h != null) h(type, text);
 		}
 
 		// Destroys every object and clears all static state, so that tests can run one after another.
@@ -103,7 +88,6 @@ namespace UnityEngine
 			GUIUtility.ResetState();
 			UnityEngine.Random.ResetState();
 			logLines.Clear();
-			Logged = null;
 		}
 	}
 }

@@ -5,26 +5,18 @@ namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		ARGB4444 = 2,
 		RGB24 = 3,
-		RGBA32 = 4,
-		ARGB32 = 5,
-		RGB565 = 7,
-		DXT1 = 10,
-		DXT5 = 12
+		ARGB32 = 5
 	}
 
 	public enum FilterMode
 	{
-		Point = 0,
 		Bilinear = 1,
 		Trilinear = 2
 	}
 
 	public enum TextureWrapMode
 	{
-		Repeat = 0,
 		Clamp = 1
 	}
 
@@ -56,19 +48,6 @@ namespace UnityEngine
 		}
 
 		public TextureFormat format { get { return fmt; } }
-
-		public Color GetPixel(int x, int y)
-		{
-			if (w == 0 || h == 0) return Color.clear;
-			x = Math.Min(Math.Max(x, 0), w - 1);
-			y = Math.Min(Math.Max(y, 0), h - 1);
-			return pixels[y * w + x];
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = color;
-		}
 
 		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 
