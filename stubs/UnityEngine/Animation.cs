@@ -10,15 +10,6 @@ namespace UnityEngine
 		StopAll = 4
 	}
 
-	public enum WrapMode
-	{
-		Default = 0,
-		Once = 1,
-		Loop = 2,
-		PingPong = 4,
-		ClampForever = 8
-	}
-
 	public sealed class AnimationClip : Object
 	{
 		// The driver sets the length (StandInDriver.SetLength); there are no curves.
@@ -29,19 +20,15 @@ namespace UnityEngine
 
 	public sealed class AnimationState
 	{
-		internal Animation owner;
 		internal bool playing;
 		internal bool queued;
-		internal readonly List<Transform> mixing = new List<Transform>();
 		float wrapTime;
 
 		public AnimationClip clip { get; internal set; }
 		public string name { get; set; }
 		public float time { get { return wrapTime; } set { wrapTime = value; } }
-		public float speed { get; set; } = 1f;
 		public float weight { get; set; } = 1f;
 		public int layer { get; set; }
-		public WrapMode wrapMode { get; set; }
 		public float length { get { return clip != null ? clip.length : 0f; } }
 
 		public float normalizedTime
@@ -56,31 +43,14 @@ namespace UnityEngine
 			set { playing = value; }
 		}
 
-		public void AddMixingTransform(Transform mix) { mixing.Add(mix); }
+		// There are no curves to mix.
+		public void AddMixingTransform(Transform mix) { }
 
-		WrapMode Wrap()
-		{
-			WrapMode m = wrapMode != WrapMode.Default ? wrapMode : owner.wrapMode;
-			return m == WrapMode.Default ? WrapMode.Once : m;
-		}
-
-		// Advances the time; a clip that plays once stops and rewinds at its end.
+		// Advances the time; the clip plays once, then stops and rewinds at its end.
 		internal void Advance(float dt)
 		{
-			wrapTime += dt * speed;
-			float len = length;
-			WrapMode m = Wrap();
-			if (m == WrapMode.Loop || m == WrapMode.PingPong)
-			{
-				if (len <= 0f) wrapTime = 0f;
-				return;
-			}
-			if (m == WrapMode.ClampForever)
-			{
-				if (wrapTime > len) wrapTime = len;
-				return;
-			}
-			if (wrapTime >= len || wrapTime < 0f)
+			wrapTime += dt;
+			if (wrapTime >= length || wrapTime < 0f)
 			{
 				playing = false;
 				wrapTime = 0f;
@@ -94,7 +64,6 @@ namespace UnityEngine
 
 		public AnimationClip clip { get; set; }
 		public bool playAutomatically { get; set; } = true;
-		public WrapMode wrapMode { get; set; }
 
 		public AnimationState this[string name]
 		{
@@ -118,7 +87,7 @@ namespace UnityEngine
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			states.RemoveAll(s => s.name == newName);
-			states.Add(new AnimationState { owner = this, clip = clip, name = newName });
+			states.Add(new AnimationState { clip = clip, name = newName });
 		}
 
 		public bool IsPlaying(string name)
@@ -128,8 +97,7 @@ namespace UnityEngine
 			return false;
 		}
 
-		public bool Play() { return Play(PlayMode.StopSameLayer); }
-		public bool Play(PlayMode mode) { return clip != null && Play(DefaultName(), mode); }
+		public bool Play() { return clip != null && Play(DefaultName(), PlayMode.StopSameLayer); }
 		public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
 
 		// Stops the others (same layer or all) and plays from the state's current time.
@@ -147,10 +115,8 @@ namespace UnityEngine
 			return true;
 		}
 
-		public AnimationState CrossFadeQueued(string animation) { return PlayQueued(animation); }
-
 		// A copy of the state that starts when the others have finished (or now if none plays).
-		public AnimationState PlayQueued(string animation)
+		public AnimationState CrossFadeQueued(string animation)
 		{
 			AnimationState s = this[animation];
 			if (s == null) return null;
@@ -159,7 +125,7 @@ namespace UnityEngine
 				Play(animation, PlayMode.StopAll);
 				return s;
 			}
-			AnimationState q = new AnimationState { owner = this, clip = s.clip, name = s.name + " - Queued Clone", queued = true, layer = s.layer, speed = s.speed, wrapMode = s.wrapMode };
+			AnimationState q = new AnimationState { clip = s.clip, name = s.name + " - Queued Clone", queued = true, layer = s.layer };
 			states.Add(q);
 			return q;
 		}
@@ -218,7 +184,7 @@ namespace UnityEngine
 		{
 			states = new List<AnimationState>();
 			foreach (AnimationState s in ((Animation)original).states)
-				if (!s.queued) states.Add(new AnimationState { owner = this, clip = s.clip, name = s.name, layer = s.layer, speed = s.speed, wrapMode = s.wrapMode, weight = s.weight });
+				if (!s.queued) states.Add(new AnimationState { clip = s.clip, name = s.name, layer = s.layer, weight = s.weight });
 		}
 	}
 
@@ -229,12 +195,10 @@ namespace UnityEngine
 		public float time { get; set; }
 		public bool isPlaying { get { return playing; } }
 
-		public void Play() { Play(true); }
-
-		public void Play(bool withChildren)
+		public void Play()
 		{
 			playing = true;
-			if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) p.playing = true;
+			foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) p.playing = true;
 		}
 
 		// There are no particles to clear.
