@@ -31,7 +31,6 @@ namespace CodeStage.Tools.Unity
 		/// <summary>Shows or hides the object by its renderer and collider, so a hidden object cannot be hit.</summary>
 		public bool Visible
 		{
-			get { return renderer.enabled; }
 			set
 			{
 				renderer.enabled = value;

@@ -1,4 +1,4 @@
-// Replacement of the HOTween tweening library: the plugins that tween Vector3, one Vector3 axis, Color, Quaternion, Vector2 and float values.
+// Replacement of the HOTween tweening library: the plugins that tween Vector3, one Vector3 axis, Color and Quaternion values.
 using UnityEngine;
 
 namespace Holoville.HOTween.Plugins.Core
@@ -65,45 +65,6 @@ namespace Holoville.HOTween.Plugins.Core
 			Color a = (Color)from;
 			Color b = (Color)to;
 			return new Color(a.r + (b.r - a.r) * e, a.g + (b.g - a.g) * e, a.b + (b.b - a.b) * e, a.a + (b.a - a.a) * e);
-		}
-	}
-
-	internal class PlugVector2 : ABSTweenPlugin
-	{
-		public PlugVector2(Vector2 p_endVal) : base(p_endVal, false)
-		{
-		}
-
-		internal override void Begin(object current, bool relative, out object from, out object to)
-		{
-			Vector2 s = (Vector2)current;
-			from = s;
-			to = relative ? s + (Vector2)endVal : (Vector2)endVal;
-		}
-
-		internal override object Value(object current, object from, object to, float e)
-		{
-			Vector2 a = (Vector2)from;
-			return a + ((Vector2)to - a) * e;
-		}
-	}
-
-	internal class PlugFloat : ABSTweenPlugin
-	{
-		public PlugFloat(float p_endVal) : base(p_endVal, false)
-		{
-		}
-
-		internal override void Begin(object current, bool relative, out object from, out object to)
-		{
-			float s = (float)current;
-			from = s;
-			to = relative ? s + (float)endVal : (float)endVal;
-		}
-
-		internal override object Value(object current, object from, object to, float e)
-		{
-			return (float)from + ((float)to - (float)from) * e;
 		}
 	}
 }

@@ -1,6 +1,5 @@
 // Replacement of the HOTween tweening library: tween and sequence parameters, ease and loop types, callbacks.
 using System.Collections.Generic;
-using Holoville.HOTween.Plugins;
 using Holoville.HOTween.Plugins.Core;
 using UnityEngine;
 
@@ -93,23 +92,12 @@ namespace Holoville.HOTween
 			return Prop(p_propName, p_endValOrPlugin, false);
 		}
 
-		/// <summary>Adds a field or property to tween, to a plugin or a plain float, Vector2, Vector3, Color or Quaternion end value.</summary>
+		/// <summary>Adds a field or property to tween, to a plugin or a plain Vector3 end value.</summary>
 		public TweenParms Prop(string p_propName, object p_endValOrPlugin, bool p_isRelative)
 		{
 			ABSTweenPlugin plugin = p_endValOrPlugin as ABSTweenPlugin;
 			if (plugin == null)
-			{
-				if (p_endValOrPlugin is Vector3)
-					plugin = new PlugVector3((Vector3)p_endValOrPlugin);
-				else if (p_endValOrPlugin is Color)
-					plugin = new PlugColor((Color)p_endValOrPlugin);
-				else if (p_endValOrPlugin is Quaternion)
-					plugin = new PlugQuaternion((Quaternion)p_endValOrPlugin);
-				else if (p_endValOrPlugin is Vector2)
-					plugin = new PlugVector2((Vector2)p_endValOrPlugin);
-				else
-					plugin = new PlugFloat(System.Convert.ToSingle(p_endValOrPlugin));
-			}
+				plugin = new PlugVector3((Vector3)p_endValOrPlugin);
 			PropParm p = new PropParm();
 			p.name = p_propName;
 			p.plugin = plugin;
