@@ -44,14 +44,15 @@ namespace CodeStage.Tools.Extensions
 
 	public static class ArrayExtensions
 	{
-		public static void Shuffle<T>(this T[] array)
+		/// <summary>Shuffles an array or a list in place.</summary>
+		public static void Shuffle<T>(this IList<T> list)
 		{
-			for (int i = array.Length - 1; i > 0; i--)
+			for (int i = list.Count - 1; i > 0; i--)
 			{
 				int j = UnityEngine.Random.Range(0, i + 1);
-				T t = array[i];
-				array[i] = array[j];
-				array[j] = t;
+				T t = list[i];
+				list[i] = list[j];
+				list[j] = t;
 			}
 		}
 
@@ -69,17 +70,6 @@ namespace CodeStage.Tools.Extensions
 
 	public static class ListExtensions
 	{
-		public static void Shuffle<T>(this List<T> list)
-		{
-			for (int i = list.Count - 1; i > 0; i--)
-			{
-				int j = UnityEngine.Random.Range(0, i + 1);
-				T t = list[i];
-				list[i] = list[j];
-				list[j] = t;
-			}
-		}
-
 		public static T RemoveLastAndReturn<T>(this List<T> list)
 		{
 			T last = list[list.Count - 1];

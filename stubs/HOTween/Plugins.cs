@@ -122,16 +122,19 @@ namespace Holoville.HOTween.Plugins
 		}
 	}
 
-	/// <summary>Tweens only the y of a Vector3.</summary>
-	public class PlugVector3Y : ABSTweenPlugin
+	/// <summary>Tweens only one axis of a Vector3 (PlugVector3Y, PlugVector3Z).</summary>
+	public abstract class PlugVector3Axis : ABSTweenPlugin
 	{
-		public PlugVector3Y(float p_endVal) : base(p_endVal, false)
+		readonly int axis;
+
+		internal PlugVector3Axis(float p_endVal, int p_axis) : base(p_endVal, false)
 		{
+			axis = p_axis;
 		}
 
 		internal override void Begin(object current, bool relative, out object from, out object to)
 		{
-			float s = ((Vector3)current).y;
+			float s = ((Vector3)current)[axis];
 			from = s;
 			to = relative ? s + (float)endVal : (float)endVal;
 		}
@@ -139,30 +142,24 @@ namespace Holoville.HOTween.Plugins
 		internal override object Value(object current, object from, object to, float e)
 		{
 			Vector3 v = (Vector3)current;
-			v.y = (float)from + ((float)to - (float)from) * e;
+			v[axis] = (float)from + ((float)to - (float)from) * e;
 			return v;
 		}
 	}
 
-	/// <summary>Tweens only the z of a Vector3.</summary>
-	public class PlugVector3Z : ABSTweenPlugin
+	/// <summary>Tweens only the y of a Vector3.</summary>
+	public class PlugVector3Y : PlugVector3Axis
 	{
-		public PlugVector3Z(float p_endVal) : base(p_endVal, false)
+		public PlugVector3Y(float p_endVal) : base(p_endVal, 1)
 		{
 		}
+	}
 
-		internal override void Begin(object current, bool relative, out object from, out object to)
+	/// <summary>Tweens only the z of a Vector3.</summary>
+	public class PlugVector3Z : PlugVector3Axis
+	{
+		public PlugVector3Z(float p_endVal) : base(p_endVal, 2)
 		{
-			float s = ((Vector3)current).z;
-			from = s;
-			to = relative ? s + (float)endVal : (float)endVal;
-		}
-
-		internal override object Value(object current, object from, object to, float e)
-		{
-			Vector3 v = (Vector3)current;
-			v.z = (float)from + ((float)to - (float)from) * e;
-			return v;
 		}
 	}
 }
