@@ -1,63 +1,19 @@
-using UnityEngine;
-using System.Collections.Generic;
-
 /// <summary>
-/// The camera of the current scene. It renders while at least one object holds a reference and
-/// DisableCamera has not switched it off.
+/// The camera of the current scene.
 /// </summary>
-public class SceneCamera : MonoBehaviour, IGameCamera {
+public class SceneCamera : GameCameraBase, IGameCamera {
     public static SceneCamera Instance = null;
-
-    Camera cam;
-    HashSet<uint> refs = new HashSet<uint>();
-    bool disabled = false;
-
-    public Camera Cam { get { return cam; } }
 
     void Awake() {
         Instance = this;
-        cam = camera;
-        UpdateState();
+        Init();
     }
 
-    /// <summary>
-    /// For an orthographic scene cameraFov is the orthographic size.
-    /// </summary>
-    public void UpdateCameraParams(GameScene scene) {
-        cam.orthographic = scene.cameraIsOrtho;
-        if (scene.cameraIsOrtho) cam.orthographicSize = scene.cameraFov;
-        else cam.fieldOfView = scene.cameraFov;
-        cam.nearClipPlane = scene.cameraNearPlane;
-        cam.farClipPlane = scene.cameraFarPlane;
-        transform.position = scene.cameraPos;
-        transform.rotation = Quaternion.Euler(scene.cameraRot);
-    }
-
-    public void RefObject(uint uid) {
-        refs.Add(uid);
-        UpdateState();
-    }
-
-    public void UnrefObject(uint uid) {
-        refs.Remove(uid);
-        UpdateState();
+    public void UpdateCameraParams(GameScene s) {
+        SetParams(s.cameraIsOrtho, s.cameraFov, s.cameraNearPlane, s.cameraFarPlane, s.cameraPos, s.cameraRot);
     }
 
     public bool IsEnabled() {
-        return cam.enabled;
-    }
-
-    public void EnableCamera() {
-        disabled = false;
-        UpdateState();
-    }
-
-    public void DisableCamera() {
-        disabled = true;
-        UpdateState();
-    }
-
-    void UpdateState() {
-        cam.enabled = !disabled && refs.Count > 0;
+        return Cam.enabled;
     }
 }
