@@ -207,6 +207,12 @@ public static class Host {
 		Vector3 a, b;
 		if(!ScreenPointOf(from, out a) || !ScreenPointOf(to, out b))
 			return false;
+		Drag(a, b);
+		return true;
+	}
+
+	/// <summary> Press at one screen point, move to the other over ten frames, release there. </summary>
+	public static void Drag(Vector3 a, Vector3 b) {
 		StandInDriver.SetMousePosition(a.x, a.y);
 		Run(FrameTime);
 		StandInDriver.SetMouseButton(0, true);
@@ -218,6 +224,5 @@ public static class Host {
 		}
 		StandInDriver.SetMouseButton(0, false);
 		Run(2 * FrameTime);
-		return true;
 	}
 }

@@ -15,7 +15,7 @@ public class EyeSpyBTests : EyeSpyWorld {
 
 	static void Reenter() {
 		EyeSpyScenes.Leave();
-		EyeSpyScenes.Enter();
+		OpenCloseup(EyeSpyScenes.Closeup);
 	}
 
 	/// <summary> A drop the rule refuses: the piece goes home, the scene locked while it does. </summary>

@@ -8,7 +8,7 @@ using Xunit;
 /// skip). The regular objects "item0".. (find-list names 1_1, 1_2 ..) wait on the bottom row and
 /// the puzzle object "prize" (NotReachable, first in regularObjects) above. Build the puzzle's own
 /// props with Prop/Anim and its pairs with Pair, then Seal. Load puts the unit into the logic
-/// through GameDataManager.LoadChapter; Enter and Leave open and close the closeup from 01_01_00.
+/// through the game's chapter parser; Leave closes the closeup back to 01_01_00.
 /// </summary>
 public static class EyeSpyScenes {
 	public const string Closeup = "01_01_01";
@@ -23,14 +23,7 @@ public static class EyeSpyScenes {
 		gs.containsMinigame = true;
 		T p = Prefabs.Add<T>(gs.gameObject, "puzzle");
 		p.unitName = unit;
-		MiniGame_Visualizer v = p.gameObject.AddComponent<MiniGame_Visualizer>();
-		v.unitName = unit;
-		v.miniGame = p;
-		v.defByStateNum = v.handledStates = new MiniGame_Visualizer.StateChangeDef[3];
-		for(int i = 0; i < 3; i++)
-			v.defByStateNum[i] = new MiniGame_Visualizer.StateChangeDef();
-		v.defByStateNum[0].activateSkip = true;
-		v.stateChangeMap = new FromStateMapElement[0];
+		World.Visualize(p, 3, 0);
 		List<Transform> regular = new List<Transform>();
 		regular.Add(Item(p.gameObject, "prize", 0f, 0.35f, 0, Interface.ISpyObjectState.NotReachable));
 		for(int i = 0; i < n; i++)
@@ -88,20 +81,10 @@ public static class EyeSpyScenes {
 
 	/// <summary> The puzzle's unit in the closeup (states "unsolved", "solved" unless given), read by the game's chapter parser. </summary>
 	public static void Load(string unit, params string[] states) {
-		string xml = "<root><units_collection><scene name=\"" + Closeup + "\"><unit name=\"" + unit + "\">";
+		string xml = "<scene name=\"" + Closeup + "\"><unit name=\"" + unit + "\">";
 		foreach(string s in states.Length > 0 ? states : new[] { "unsolved", "solved" })
 			xml += "<state type=\"internal\" name=\"" + s + "\"/>";
-		xml += "</unit></scene></units_collection></root>";
-		LogicalUnitProcessor lup = LogicalUnitProcessor.Instance;
-		string a = null, b = null, c = null;
-		Assert.True(GameDataManager.LoadChapter(xml, new StAsTextItem(GameDataGlobals.ChapterXsdUrl, "").Text, new ChapterConfig(),
-			lup.units, lup.standaloneUnitChanges, lup.chainedUnitChanges, ref a, ref b, ref c));
-	}
-
-	/// <summary> From 01_01_00 into the closeup, as a closeup portal goes. </summary>
-	public static void Enter() {
-		Interface.Instance.currentScene.GoTo(HogScene.Parse(Closeup), new CloseupParams());
-		Assert.True(World.RunUntil(() => World.Arrived(Closeup), 10f), "not in the closeup: " + World.Scene);
+		World.LoadUnits(xml + "</unit></scene>");
 	}
 
 	/// <summary>
@@ -115,28 +98,19 @@ public static class EyeSpyScenes {
 	}
 
 	/// <summary>
-	/// Press on from, move to each target in turn (dx world units right of its centre) and release
-	/// there; a drag the game keeps going after a release follows on to the next target.
+	/// A drag from the object to the first target (dx world units right of a target's centre); a
+	/// drag the game keeps going after the release follows on to each next target, clicked there.
 	/// </summary>
 	public static void Drag(string from, float dx, params string[] to) {
 		Vector3 a;
 		Assert.True(Host.ScreenPointOf(from, out a), "nothing to drag named " + from);
-		StandInDriver.SetMousePosition(a.x, a.y);
-		Host.Run(Host.FrameTime);
-		StandInDriver.SetMouseButton(0, true);
-		foreach(string name in to) {
-			Host.Run(2 * Host.FrameTime);
-			Vector3 b = CloseupCamera.Instance.Cam.WorldToScreenPoint(GameObject.Find(name).collider.bounds.center + new Vector3(dx, 0f, 0f));
-			for(int i = 1; i <= 10; i++) {
-				Vector3 p = Vector3.Lerp(a, b, i / 10f);
-				StandInDriver.SetMousePosition(p.x, p.y);
-				Host.Run(Host.FrameTime);
-			}
-			StandInDriver.SetMouseButton(0, true);
-			StandInDriver.SetMouseButton(0, false);
-			a = b;
+		for(int i = 0; i < to.Length; i++) {
+			Vector3 b = CloseupCamera.Instance.Cam.WorldToScreenPoint(GameObject.Find(to[i]).collider.bounds.center + new Vector3(dx, 0f, 0f));
+			if(i == 0)
+				Host.Drag(a, b);
+			else
+				Host.Click(b);
 		}
-		Host.Run(2 * Host.FrameTime);
 	}
 
 	public static bool Shown(string name) {
@@ -168,7 +142,7 @@ public abstract class EyeSpyWorld : World {
 		Boot();
 		PlayFirstRun();
 		EyeSpyScenes.Load(puzzle.unitName, states);
-		EyeSpyScenes.Enter();
+		OpenCloseup(EyeSpyScenes.Closeup);
 	}
 
 	/// <summary> Collects what is left; the end moves the unit to "solved" and closes the closeup. </summary>

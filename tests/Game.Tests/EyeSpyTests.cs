@@ -38,7 +38,7 @@ public class EyeSpyTests : EyeSpyWorld {
 		Assert.False(Locked);
 		Assert.False(Get<BoxCrystall>("crystal0").Activated);
 		EyeSpyScenes.Leave();
-		EyeSpyScenes.Enter();
+		OpenCloseup(EyeSpyScenes.Closeup);
 		Assert.False(EyeSpyScenes.Shown("item0"));
 		Clicks("crystal", 0, 1, 2, 3);
 		Run(0.6f);
@@ -65,7 +65,7 @@ public class EyeSpyTests : EyeSpyWorld {
 		Run(1.1f);
 		Assert.False(Get<BroochSymbol>("symbol0").Activated);
 		EyeSpyScenes.Leave();
-		EyeSpyScenes.Enter();
+		OpenCloseup(EyeSpyScenes.Closeup);
 		Assert.False(EyeSpyScenes.Shown("item0"));
 		Clicks("symbol", 0, 1, 2, 3, 4, 5, 6);
 		Run(0.6f);
@@ -133,7 +133,7 @@ public class EyeSpyTests : EyeSpyWorld {
 		Run(1.2f);
 		string mid = Layout();
 		EyeSpyScenes.Leave();
-		EyeSpyScenes.Enter();
+		OpenCloseup(EyeSpyScenes.Closeup);
 		Assert.Equal(mid, Layout());
 		Assert.False(EyeSpyScenes.Shown("item0"));
 		foreach(int[] s in swaps.Skip(1))
@@ -166,7 +166,7 @@ public class EyeSpyTests : EyeSpyWorld {
 		Click("item0");
 		Run(1.2f);
 		EyeSpyScenes.Leave();
-		EyeSpyScenes.Enter();
+		OpenCloseup(EyeSpyScenes.Closeup);
 		Assert.Equal(turned, new[] { z(0), z(1), z(2) });
 		Assert.False(EyeSpyScenes.Shown("item0"));
 		int[] code = { 276, 204, 132 };
@@ -201,7 +201,7 @@ public class EyeSpyTests : EyeSpyWorld {
 		Assert.False(EyeSpyScenes.Shown("fish0"));
 		Assert.True(EyeSpyScenes.Shown("fish0_in"));
 		EyeSpyScenes.Leave();
-		EyeSpyScenes.Enter();
+		OpenCloseup(EyeSpyScenes.Closeup);
 		Assert.True(EyeSpyScenes.Shown("fish0_in"));
 		EyeSpyScenes.Drag("fish1", 0f, "tank");
 		EyeSpyScenes.Drag("fish2", 0.2f, "tank");

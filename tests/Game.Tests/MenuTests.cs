@@ -283,18 +283,13 @@ public class MenuTests : World {
 
 	[Fact]
 	public void PromoTitlesFromThePromoFolderOpenTheirUrls() {
-		string root = Host.FindRoot(), from = Path.Combine(root, "001_part", "StreamingAssets"), sa = Path.Combine(ConfigHome, "StreamingAssets");
-		foreach(string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories)) {
-			string to = Path.Combine(sa, Path.GetRelativePath(from, f));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
-		}
-		string promo = Path.Combine(sa, GameDataGlobals.promoDirName);
-		Directory.CreateDirectory(promo);
-		File.WriteAllText(Path.Combine(promo, "alpha.txt"), "https://example.org/alpha\n");
-		File.WriteAllText(Path.Combine(promo, "beta.txt"), "https://example.org/beta");
-		Host.Start(root, Path.Combine(ConfigHome, "persistent"));
-		StandInDriver.SetPaths(Application.dataPath, sa, Application.persistentDataPath);
+		Host.Start(Host.FindRoot(), Path.Combine(ConfigHome, "persistent"));
+		Streaming(sa => {
+			string promo = Path.Combine(sa, GameDataGlobals.promoDirName);
+			Directory.CreateDirectory(promo);
+			File.WriteAllText(Path.Combine(promo, "alpha.txt"), "https://example.org/alpha\n");
+			File.WriteAllText(Path.Combine(promo, "beta.txt"), "https://example.org/beta");
+		});
 		Assert.True(RunUntil(() => Arrived("00_01_00"), 30f));
 		Run(0.5f);
 		Click("NameOk");

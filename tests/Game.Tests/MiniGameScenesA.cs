@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text;
 using CodeStage.Tools.Unity;
@@ -15,20 +14,15 @@ public static class MiniGameScenesA {
 	public const string Angels = "01_01_01", Blocks = "01_01_02", ColorCircles = "01_01_03",
 		Coloration = "01_01_04", ColorsRows = "01_01_05", Discs = "01_01_06";
 
-	/// <summary> The games' units, each in its closeup's scene of a chapter file, loaded as the game loads a chapter. </summary>
+	/// <summary> The games' units, each in its closeup's scene, loaded as the game loads a chapter. </summary>
 	public static void LoadUnits() {
-		StringBuilder xml = new StringBuilder("<root><units_collection>");
+		StringBuilder xml = new StringBuilder();
 		string[] units = { "angels", "blocks", "colorcircles", "coloration", "colorsrows", "discs" };
 		for(int i = 0; i < units.Length; i++)
 			xml.Append("<scene name=\"01_01_0" + (i + 1) + "\"><unit name=\"" + units[i] + "\" default_state=\"playable\">"
 				+ "<state type=\"regular\" name=\"missing\"/><state type=\"regular\" name=\"playable\"/>"
 				+ "<state type=\"regular\" name=\"solved\"/></unit></scene>");
-		xml.Append("</units_collection></root>");
-		string xsd = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "Xml", "chapter.xsd"));
-		LogicalUnitProcessor lup = LogicalUnitProcessor.Instance;
-		string iface = null, inventory = null, trigger = null;
-		GameDataManager.LoadChapter(xml.ToString(), xsd, new ChapterConfig(), lup.units, lup.standaloneUnitChanges,
-			lup.chainedUnitChanges, ref iface, ref inventory, ref trigger);
+		World.LoadUnits(xml.ToString());
 	}
 
 	/// <summary> A part: a w x h box with a placeholder renderer. </summary>
@@ -50,15 +44,7 @@ public static class MiniGameScenesA {
 
 	/// <summary> The visualizer of the game's unit, then the scene sealed. </summary>
 	static GameScene Seal(MiniGameBase game) {
-		MiniGame_Visualizer v = game.gameObject.AddComponent<MiniGame_Visualizer>();
-		v.unitName = game.unitName;
-		v.miniGame = game;
-		v.defByStateNum = v.handledStates = new MiniGame_Visualizer.StateChangeDef[3];
-		for(int i = 0; i < 3; i++) {
-			v.defByStateNum[i] = new MiniGame_Visualizer.StateChangeDef();
-			v.defByStateNum[i].activateSkip = i == 1;
-		}
-		v.stateChangeMap = new FromStateMapElement[0];
+		World.Visualize(game, 3, 1);
 		return Prefabs.Seal(game.Master);
 	}
 

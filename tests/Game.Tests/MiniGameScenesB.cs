@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -8,17 +7,10 @@ using UnityEngine;
 /// to 10) and frames on 12. Closeup camera: ortho, 1 unit high, at (0, 0, -10).
 /// </summary>
 public static class MiniGameScenesB {
-	const string UnitXml = "<root><units_collection><scene name=\"{1}\"><unit name=\"{0}\" default_state=\"placed\">"
-		+ "<state type=\"regular\" name=\"missing\"/><state type=\"regular\" name=\"placed\"/><state type=\"regular\" name=\"solved\"/>"
-		+ "</unit></scene></units_collection></root>";
-
 	/// <summary> The game's unit, read as the game reads a chapter; it starts placed. </summary>
 	public static void LoadUnit(string unit, string scene) {
-		LogicalUnitProcessor lup = LogicalUnitProcessor.Instance;
-		string a = null, b = null, c = null;
-		string xsd = File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "Xml", "chapter.xsd"));
-		GameDataManager.LoadChapter(string.Format(UnitXml, unit, scene), xsd, new ChapterConfig(), lup.units,
-			lup.standaloneUnitChanges, lup.chainedUnitChanges, ref a, ref b, ref c);
+		World.LoadUnits("<scene name=\"" + scene + "\"><unit name=\"" + unit + "\" default_state=\"placed\"><state type=\"regular\" name=\"missing\"/>"
+			+ "<state type=\"regular\" name=\"placed\"/><state type=\"regular\" name=\"solved\"/></unit></scene>");
 	}
 
 	static T Game<T>(string scene, string unit) where T : MiniGameBase {
@@ -26,18 +18,8 @@ public static class MiniGameScenesB {
 		gs.containsMinigame = true;
 		T game = Prefabs.Add<T>(gs.gameObject, "Game");
 		game.unitName = unit;
-		MiniGame_Visualizer v = game.gameObject.AddComponent<MiniGame_Visualizer>();
-		v.unitName = unit;
-		v.miniGame = game;
-		v.handledStates = v.defByStateNum = new[] { Def(false), Def(true), Def(false) };
-		v.stateChangeMap = new FromStateMapElement[0];
+		World.Visualize(game, 3, 1);
 		return game;
-	}
-
-	static MiniGame_Visualizer.StateChangeDef Def(bool skip) {
-		MiniGame_Visualizer.StateChangeDef def = new MiniGame_Visualizer.StateChangeDef();
-		def.activateSkip = skip;
-		return def;
 	}
 
 	static void Seal(Component game) {

@@ -20,12 +20,7 @@ public class MiniGamesATests : World {
 		build();
 		if(saved != null)
 			saved();
-		Open(scene);
-	}
-
-	static void Open(string scene) {
-		Assert.True(Interface.Instance.currentScene.GoTo(HogScene.Parse(scene), new CloseupParams()));
-		Assert.True(RunUntil(() => Arrived(scene), 10f), "not in " + scene + ": " + Scene);
+		OpenCloseup(scene);
 	}
 
 	/// <summary> A click outside the closeup's frame goes back to 01_01_00. </summary>
@@ -46,20 +41,10 @@ public class MiniGamesATests : World {
 		return CloseupCamera.Instance.Cam.WorldToScreenPoint(world);
 	}
 
-	/// <summary> Press on the object's collider, move to the world point over ten frames, release. </summary>
+	/// <summary> Press on the object's collider, move to the world point over ten frames, release; 0.4 s on from the release. </summary>
 	static void DragTo(string name, Vector3 world) {
-		Vector3 a = ScreenOf(Find(name).collider.bounds.center), b = ScreenOf(world);
-		StandInDriver.SetMousePosition(a.x, a.y);
-		Run(Host.FrameTime);
-		StandInDriver.SetMouseButton(0, true);
-		Run(2 * Host.FrameTime);
-		for(int i = 1; i <= 10; i++) {
-			Vector3 p = Vector3.Lerp(a, b, i / 10f);
-			StandInDriver.SetMousePosition(p.x, p.y);
-			Run(Host.FrameTime);
-		}
-		StandInDriver.SetMouseButton(0, false);
-		Run(0.4f);
+		Host.Drag(ScreenOf(Find(name).collider.bounds.center), ScreenOf(world));
+		Run(0.4f - 2 * Host.FrameTime);
 	}
 
 	static void Tap(string name) {
@@ -92,7 +77,7 @@ public class MiniGamesATests : World {
 			Tap("Angel" + i);
 		float[] mid = Xs("Angel", 7);
 		Leave();
-		Open(MiniGameScenesA.Angels);
+		OpenCloseup(MiniGameScenesA.Angels);
 		Assert.Equal(mid, Xs("Angel", 7));
 		foreach(int i in moves.Skip(7))
 			Tap("Angel" + i);

@@ -19,12 +19,7 @@ public class MiniGamesBTests : World {
 		build(scene);
 		PlayFirstRun();
 		MiniGameScenesB.LoadUnit(unit, scene);
-		Enter(scene);
-	}
-
-	static void Enter(string scene) {
-		Assert.True(Interface.Instance.currentScene.GoTo(HogScene.Parse(scene), new CloseupParams()));
-		Assert.True(RunUntil(() => Arrived(scene), 10f), "closeup not open: " + Scene);
+		OpenCloseup(scene);
 	}
 
 	static Transform Find(string name) {
@@ -45,18 +40,7 @@ public class MiniGamesBTests : World {
 
 	/// <summary> Press at one point, move to the other over ten frames, release there. </summary>
 	static void DragTo(Vector3 from, Vector3 to) {
-		Vector3 a = Cam.WorldToScreenPoint(from), b = Cam.WorldToScreenPoint(to);
-		StandInDriver.SetMousePosition(a.x, a.y);
-		Run(Host.FrameTime);
-		StandInDriver.SetMouseButton(0, true);
-		Run(2 * Host.FrameTime);
-		for(int i = 1; i <= 10; i++) {
-			Vector3 p = Vector3.Lerp(a, b, i / 10f);
-			StandInDriver.SetMousePosition(p.x, p.y);
-			Run(Host.FrameTime);
-		}
-		StandInDriver.SetMouseButton(0, false);
-		Run(2 * Host.FrameTime);
+		Host.Drag(Cam.WorldToScreenPoint(from), Cam.WorldToScreenPoint(to));
 	}
 
 	[Fact]
@@ -179,7 +163,7 @@ public class MiniGamesBTests : World {
 		Host.Click(new Vector3(20f, 384f, 0f));
 		Assert.True(RunUntil(() => Arrived("01_01_00"), 10f));
 		AssetLoader.Instance.PurgeCache();
-		Enter("01_05_05");
+		OpenCloseup("01_05_05");
 		Assert.Equal(before, layout());
 		ClickAt(new Vector3(0.03f, 0f, 0f));
 		Run(0.4f);

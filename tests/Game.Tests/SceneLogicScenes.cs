@@ -27,17 +27,8 @@ public static class SceneLogicScenes {
       <unit name=""ladder""><state type=""portal"" name=""01_03_00""/></unit>
     </scene>";
 
-	/// <summary>
-	/// A copy of StreamingAssets under the folder, chapter 1 with the test units added, and the
-	/// given files (path, text) written into it.
-	/// </summary>
-	public static string Streaming(string folder, params string[] files) {
-		string from = Path.Combine(Host.FindRoot(), "001_part", "StreamingAssets");
-		foreach(string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories)) {
-			string to = Path.Combine(folder, Path.GetRelativePath(from, f));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
-		}
+	/// <summary> Into a copy of StreamingAssets: chapter 1 with the test units added, and the given files (path, text). </summary>
+	public static void AddTo(string folder, params string[] files) {
 		string chapter = Path.Combine(folder, "Xml", "chapter1");
 		File.WriteAllText(chapter, File.ReadAllText(chapter).Replace("</units_collection>", Units + "</units_collection>"));
 		for(int i = 0; i < files.Length; i += 2) {
@@ -45,7 +36,6 @@ public static class SceneLogicScenes {
 			Directory.CreateDirectory(Path.GetDirectoryName(to));
 			File.WriteAllText(to, files[i + 1]);
 		}
-		return folder;
 	}
 
 	static ShowHide_Visualizer.StateChangeDef Def(ShowHide_Visualizer.OpType op, Collider col = null, bool instant = false, float delay = 0f) {

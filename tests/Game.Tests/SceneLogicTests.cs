@@ -23,7 +23,7 @@ public class SceneLogicTests : World {
 	}
 
 	void ReadStreaming(params string[] files) {
-		StandInDriver.SetPaths(Application.dataPath, SceneLogicScenes.Streaming(Path.Combine(ConfigHome, "sa"), files), Application.persistentDataPath);
+		Streaming(sa => SceneLogicScenes.AddTo(sa, files));
 	}
 
 	/// <summary> From the current scene to the hall, as a portal goes, until it is on screen. </summary>

@@ -202,20 +202,15 @@ public class TutorialTests : World {
 
 	/// <summary> The Host's start on a copy of the game's data with the test unit and messages, then the menu. </summary>
 	void BootTutorial() {
-		string sa = Path.Combine(ConfigHome, "StreamingAssets");
 		Host.Start(Host.FindRoot(), Path.Combine(ConfigHome, "persistent"));
-		foreach(string file in Directory.GetFiles(Application.streamingAssetsPath, "*", SearchOption.AllDirectories)) {
-			string copy = sa + file.Substring(Application.streamingAssetsPath.Length);
-			Directory.CreateDirectory(Path.GetDirectoryName(copy));
-			File.Copy(file, copy);
-		}
-		Insert(Path.Combine(sa, "Xml", "chapter1"), "<scene name=\"01_01_00\">", "<unit name=\"tutorial\">" +
-			string.Concat(Enumerable.Range(0, 6).Select(i => "<state type=\"internal\" name=\"step" + i + "\"/>")) + "</unit>");
-		Insert(Path.Combine(sa, "Xml", "strings", "en", "chapter1-strings"), "</root>",
-			"<string id=\"1_10\">Click the lamp.</string>" +
-			"<string id=\"1_11\">Take the key from the floor: it will go into your inventory below.</string>" +
-			"<string id=\"1_12\">Hidden objects are everywhere in this house. Look closely at every corner, and click what you find to take it.</string>");
-		StandInDriver.SetPaths(Application.dataPath, sa, Application.persistentDataPath);
+		Streaming(sa => {
+			Insert(Path.Combine(sa, "Xml", "chapter1"), "<scene name=\"01_01_00\">", "<unit name=\"tutorial\">" +
+				string.Concat(Enumerable.Range(0, 6).Select(i => "<state type=\"internal\" name=\"step" + i + "\"/>")) + "</unit>");
+			Insert(Path.Combine(sa, "Xml", "strings", "en", "chapter1-strings"), "</root>",
+				"<string id=\"1_10\">Click the lamp.</string>" +
+				"<string id=\"1_11\">Take the key from the floor: it will go into your inventory below.</string>" +
+				"<string id=\"1_12\">Hidden objects are everywhere in this house. Look closely at every corner, and click what you find to take it.</string>");
+		});
 		Assert.True(RunUntil(() => Arrived("00_01_00"), 30f));
 	}
 

@@ -67,27 +67,78 @@ public abstract class World : IDisposable {
 		Assert.True(RunUntil(() => Arrived("00_01_00"), 30f), "the main menu did not come up: " + Scene);
 	}
 
-	/// <summary> First run from the menu: the name popup answered, Play, the difficulty, into 01_01_00. </summary>
-	public void PlayFirstRun() {
+	/// <summary>
+	/// First run from the menu: the name popup answered, Play, the difficulty, then frames of dt
+	/// into 01_01_00 (watch runs each frame).
+	/// </summary>
+	public void PlayFirstRun(float dt = Host.FrameTime, Action watch = null) {
 		Run(0.5f);
 		Click("NameOk");
 		Run(0.5f);
 		Click("Play");
 		Run(0.5f);
 		Click("DifficultyOk");
-		Assert.True(RunUntil(() => Arrived("01_01_00"), 30f), "chapter 1 did not come up: " + Scene);
+		Assert.True(RunUntil(() => {
+			if(watch != null)
+				watch();
+			return Arrived("01_01_00");
+		}, 30f, dt), "chapter 1 did not come up: " + Scene);
+	}
+
+	/// <summary>
+	/// A copy of the game's StreamingAssets in the test's folder, changed by edit (given the
+	/// copy's path), that the game reads from now on.
+	/// </summary>
+	public void Streaming(Action<string> edit) {
+		string from = Path.Combine(Host.FindRoot(), "001_part", "StreamingAssets"), sa = Path.Combine(ConfigHome, "StreamingAssets");
+		foreach(string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories)) {
+			string to = Path.Combine(sa, Path.GetRelativePath(from, f));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+		if(edit != null)
+			edit(sa);
+		StandInDriver.SetPaths(Application.dataPath, sa, Application.persistentDataPath);
+	}
+
+	/// <summary> Units read into the logic as the game reads a chapter; scenes is what units_collection holds. </summary>
+	public static void LoadUnits(string scenes) {
+		LogicalUnitProcessor lup = LogicalUnitProcessor.Instance;
+		string a = null, b = null, c = null;
+		Assert.True(GameDataManager.LoadChapter("<root><units_collection>" + scenes + "</units_collection></root>",
+			new StAsTextItem(GameDataGlobals.ChapterXsdUrl, "").Text, new ChapterConfig(), lup.units,
+			lup.standaloneUnitChanges, lup.chainedUnitChanges, ref a, ref b, ref c));
+	}
+
+	/// <summary> The game's MiniGame_Visualizer on the puzzle's unit: a plain def per state, the skip armed in state skip. </summary>
+	public static void Visualize(GameBase game, int states, int skip) {
+		MiniGame_Visualizer v = game.gameObject.AddComponent<MiniGame_Visualizer>();
+		v.unitName = game.unitName;
+		v.miniGame = game;
+		v.defByStateNum = v.handledStates = new MiniGame_Visualizer.StateChangeDef[states];
+		for(int i = 0; i < states; i++) {
+			v.defByStateNum[i] = new MiniGame_Visualizer.StateChangeDef();
+			v.defByStateNum[i].activateSkip = i == skip;
+		}
+		v.stateChangeMap = new FromStateMapElement[0];
+	}
+
+	/// <summary> From the current scene into the closeup, as a closeup portal goes, until it has arrived. </summary>
+	public static void OpenCloseup(string scene) {
+		Assert.True(Interface.Instance.currentScene.GoTo(HogScene.Parse(scene), new CloseupParams()));
+		Assert.True(RunUntil(() => Arrived(scene), 10f), "not in " + scene + ": " + Scene);
 	}
 
 	public static void Run(float seconds) {
 		Host.Run(seconds);
 	}
 
-	/// <summary> Frames until the condition holds (true) or the time is out (false). </summary>
-	public static bool RunUntil(Func<bool> done, float maxSeconds) {
-		for(float t = 0f; t < maxSeconds; t += Host.FrameTime) {
+	/// <summary> Frames of dt until the condition holds (true) or the time is out (false). </summary>
+	public static bool RunUntil(Func<bool> done, float maxSeconds, float dt = Host.FrameTime) {
+		for(float t = 0f; t < maxSeconds; t += dt) {
 			if(done())
 				return true;
-			Host.Run(Host.FrameTime);
+			StandInDriver.Frame(dt);
 		}
 		return done();
 	}
