@@ -20,24 +20,4 @@ public class BootTests : World {
 		Assert.True(ServicePopups.Instance.playerNamePopup.gameObject.activeSelf);
 		Assert.Empty(Exceptions);
 	}
-
-	[Fact]
-	public void NewGameButtonStartsChapterOneOver() {
-		Boot();
-		PlayFirstRun();
-		Assert.Equal("started", Unit("chapter_start").CurrentState.name);
-		Click("lamp");
-		Assert.Equal("on", Unit("lamp").CurrentState.name);
-
-		GameConfig.Instance.ReturnToMainMenu();
-		Assert.True(RunUntil(() => Arrived("00_01_00"), 30f));
-		Click("NewGame");
-		Run(0.5f);
-		Click("Yes");
-		Run(0.5f);
-		Click("DifficultyOk");
-		Assert.True(RunUntil(() => Arrived("01_01_00"), 30f), "not in chapter 1: " + Scene);
-		Assert.Equal("off", Unit("lamp").CurrentState.name);
-		Assert.Empty(Exceptions);
-	}
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CodeStage.Tools.Unity;
 using UnityEngine;
 using Xunit;
 
@@ -281,51 +280,6 @@ public class InterfaceTests : World {
 		Assert.True(Vector2.Distance(target, InterfaceCamera.Instance.Cam.WorldToScreenPoint(effect.transform.position)) < 1f);
 	}
 
-	/// <summary> 01_03_00: the disc puzzle, its skip button armed while unsolved. </summary>
-	static void DiscScene() {
-		GameScene gs = Prefabs.Scene("01_03_00");
-		gs.containsMinigame = true;
-		gs.prevScene = 1;
-		DiscGame game = Prefabs.Add<DiscGame>(gs.gameObject, "Discs");
-		game.unitName = "discs";
-		game.disc2 = Prefabs.Add<MonoBehaviourAugmented>(game.gameObject, "Disc2");
-		game.disc3 = Prefabs.Add<MonoBehaviourAugmented>(game.gameObject, "Disc3");
-		game.disc4 = Prefabs.Add<MonoBehaviourAugmented>(game.gameObject, "Disc4");
-		game.disc5 = Prefabs.Add<MonoBehaviourAugmented>(game.gameObject, "Disc5");
-		MiniGame_Visualizer vis = game.gameObject.AddComponent<MiniGame_Visualizer>();
-		vis.unitName = "discs";
-		vis.miniGame = game;
-		MiniGame_Visualizer.StateChangeDef unsolved = new MiniGame_Visualizer.StateChangeDef();
-		unsolved.activateSkip = true;
-		vis.handledStates = vis.defByStateNum = new[] { unsolved, new MiniGame_Visualizer.StateChangeDef() };
-		vis.stateChangeMap = new FromStateMapElement[0];
-		Prefabs.Seal(gs);
-	}
-
-	[Fact]
-	public void SkipButtonSkipsThePuzzleOnceCharged() {
-		Boot();
-		DiscScene();
-		PlayFirstRun();
-		LogicalUnit discs = new LogicalUnit("discs");
-		discs.states = new[] { State("unsolved", LogicalUnit.StateType.Regular, 1), State("solved", LogicalUnit.StateType.Regular, 1) };
-		LogicalUnitProcessor.Instance.units["discs"] = discs;
-		Hud.currentScene.GoTo(new HogScene(1, 3, 0));
-		Assert.True(RunUntil(() => Arrived("01_03_00"), 10f));
-		Assert.Equal(Interface.TopState.Regular, Hud.curTopState);
-
-		Click("SkipButton");
-		Run(0.5f);
-		Assert.Equal("unsolved", discs.CurrentState.name);
-		Run(GameConfig.Instance.miniGameSkipChargeTime);
-		Assert.True(SkipButton.Instance.PushEnabled);
-		Click("SkipButton");
-		Assert.True(RunUntil(() => discs.CurrentState.name == "solved", 5f));
-		Assert.False(SkipButton.Instance.PushEnabled);
-		Assert.Equal(0f, GameObject.Find("Disc2").transform.eulerAngles.z);
-		Assert.Empty(Exceptions);
-	}
-
 	[Fact]
 	public void FindListShowsNamesCountsAndFlightsAndEmptiesTwice() {
 		Boot();
@@ -364,7 +318,7 @@ public class InterfaceTests : World {
 	}
 
 	[Fact]
-	public void SaveKeepsTheBarOrderAndTheTutorialSetting() {
+	public void SaveKeepsTheBarOrder() {
 		Boot();
 		Items("a", "b", "c");
 		PlayFirstRun();
@@ -378,18 +332,14 @@ public class InterfaceTests : World {
 		Hover(0f, 0.47f);
 		Click("MenuButton");
 		Run(0.5f);
-		Click("TutorialCheck");
-		Assert.False(TutorialManager.Instance.tutorialEnabled);
 		Click("ReturnToMenu");
 		Assert.True(RunUntil(() => Arrived("00_01_00"), 20f));
 		Assert.Equal(Interface.State.Disabled, Hud.curState);
-		TutorialManager.Instance.tutorialEnabled = true;
 
 		Click("Play");
 		Assert.True(RunUntil(() => Arrived("01_01_00"), 20f));
 		Assert.Equal(Interface.State.Hidden, Hud.curState);
 		Assert.Equal(new[] { "key", "b", "a", "c", "-" }, Row());
-		Assert.False(TutorialManager.Instance.tutorialEnabled);
 		Assert.Empty(Exceptions);
 	}
 

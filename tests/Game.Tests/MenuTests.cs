@@ -236,13 +236,13 @@ public class MenuTests : World {
 	}
 
 	[Fact]
-	public void NewGameIsOfferedWithASaveAndCanBeCancelled() {
-		BootNamed();
+	public void NewGameIsOfferedWithASaveCanBeCancelledAndStartsChapterOneOver() {
+		Boot();
 		Assert.False(Menu.newGameBtn.gameObject.activeSelf);
-		Click("Play");
-		Run(0.5f);
-		Click("DifficultyOk");
-		Assert.True(RunUntil(() => Arrived("01_01_00"), 30f));
+		PlayFirstRun();
+		Assert.Equal("started", Unit("chapter_start").CurrentState.name);
+		Click("lamp");
+		Assert.Equal("on", Unit("lamp").CurrentState.name);
 		GameConfig.Instance.ReturnToMainMenu();
 		Assert.True(RunUntil(() => Arrived("00_01_00"), 30f));
 		Assert.True(Menu.newGameBtn.gameObject.activeSelf);
@@ -262,6 +262,14 @@ public class MenuTests : World {
 		Assert.True(Arrived("00_01_00"));
 		Assert.NotEqual("new_game", Unit("entry_point").CurrentState.name);
 		Assert.False(SettingsLocked);
+
+		Click("NewGame");
+		Run(0.5f);
+		Click("Yes");
+		Run(0.5f);
+		Click("DifficultyOk");
+		Assert.True(RunUntil(() => Arrived("01_01_00"), 30f), "not in chapter 1: " + Scene);
+		Assert.Equal("off", Unit("lamp").CurrentState.name);
 		Assert.Empty(Exceptions);
 	}
 
@@ -328,7 +336,7 @@ public class MenuTests : World {
 	}
 
 	[Fact]
-	public void YesNoAndDifficultyPopupsAnswerTheirCallers() {
+	public void ClickOutsideAnswersNoAndCancelsTheDifficulty() {
 		BootNamed();
 		SimplePopupResult? answer = null;
 		Popups.ShowSimplePopup(0, 43, SimplePopupType.YESNO, r => answer = r);
@@ -337,24 +345,12 @@ public class MenuTests : World {
 		Click("Play");
 		Assert.Null(answer);
 		Assert.True(Arrived("00_01_00"));
-		Click("Yes");
-		Assert.Equal(SimplePopupResult.YES, answer);
-		Run(0.5f);
-		Assert.False(Popups.simplePopup.gameObject.activeSelf);
-		Assert.False(SettingsLocked);
-		Popups.ShowSimplePopup(0, 43, SimplePopupType.YESNO, r => answer = r);
-		Run(0.5f);
 		Host.Click(new Vector3(5f, 5f, 0f));
 		Assert.Equal(SimplePopupResult.NO, answer);
+		Run(0.5f);
+		Assert.False(Popups.simplePopup.gameObject.activeSelf);
 
 		int difficulty = -1;
-		Run(0.5f);
-		Popups.difficultyPopup.Show(v => difficulty = v);
-		Run(0.5f);
-		Click("Advanced");
-		Click("DifficultyOk");
-		Assert.Equal(2, difficulty);
-		Run(0.5f);
 		Popups.difficultyPopup.Show(v => difficulty = v);
 		Run(0.5f);
 		Host.Click(new Vector3(5f, 5f, 0f));

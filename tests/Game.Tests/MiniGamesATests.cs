@@ -251,7 +251,11 @@ public class MiniGamesATests : World {
 	public void SkipButtonOnceChargedSolvesTheDiscs() {
 		Enter(MiniGameScenesA.BuildDiscs, MiniGameScenesA.Discs);
 		Assert.False(SkipButton.Instance.PushEnabled);
+		Click("SkipButton");
+		Run(0.5f);
+		Assert.False(Locked);
 		Run(GameConfig.Instance.miniGameSkipChargeTime);
+		Assert.True(SkipButton.Instance.PushEnabled);
 		Click("SkipButton");
 		Run(2.5f);
 		Assert.Equal(new[] { 0, 0, 0, 0 }, Enumerable.Range(2, 4).Select(Steps).ToArray());

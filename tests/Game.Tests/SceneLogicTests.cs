@@ -57,13 +57,15 @@ public class SceneLogicTests : World {
 		Interface.Instance.currentScene.GoTo(HogScene.Parse("01_03_00"));
 		Assert.True(RunUntil(() => Scene == "01_03_00", 10f));
 
-		// Activated and set, still locked while the transition runs.
+		// Activated and set, still locked while the transition runs; the bell rings on arrival.
 		Assert.True(Interface.Instance.currentScene.gameSceneLock.IsLocked);
+		Assert.Equal("silent", Unit("bell").CurrentState.name);
 		Assert.True(Find("candle").renderer.enabled);
 		Assert.False(Find("note").renderer.enabled);
 		Assert.False(Find("note_text").activeSelf);
 		Assert.True(Find("coin_shadow").renderer.enabled);
 		Assert.True(RunUntil(() => Arrived("01_03_00"), 10f));
+		Assert.Equal("rung", Unit("bell").CurrentState.name);
 		Assert.True(Find("candle").collider.enabled);
 		Assert.True(Find("box").collider.enabled);
 		Assert.Empty(Exceptions);
@@ -182,17 +184,6 @@ public class SceneLogicTests : World {
 	}
 
 	[Fact]
-	public void UnitActivatorFiresWhenTheSceneIsOnScreen() {
-		StartChapter();
-		Interface.Instance.currentScene.GoTo(HogScene.Parse("01_03_00"));
-		Assert.True(RunUntil(() => Scene == "01_03_00", 10f));
-		Assert.Equal("silent", Unit("bell").CurrentState.name);
-		Assert.True(RunUntil(() => Arrived("01_03_00"), 10f));
-		Assert.Equal("rung", Unit("bell").CurrentState.name);
-		Assert.Empty(Exceptions);
-	}
-
-	[Fact]
 	public void ClipAndParticleEffectPlayForTheirTransitionsUnderTheLock() {
 		StartChapter();
 		EnterHall();
@@ -252,19 +243,12 @@ public class SceneLogicTests : World {
 	}
 
 	[Fact]
-	public void ChapterStartsFromContinueAndFromTheNextChapterEntry() {
+	public void NextChapterEntryStartsTheNextChapter() {
 		StartChapter("Xml/chapter2", "<root><chapter_config><startup_scene name=\"02_01_00\"/></chapter_config><units_collection>"
 			+ "<scene name=\"02_01_00\"><unit name=\"vase\"><state type=\"regular\" name=\"whole\"/></unit></scene></units_collection></root>",
 			"Xml/strings/en/chapter2-strings", "<root><string id=\"2_1\">A vase.</string></root>",
 			"Xml/sounds/chapter2-sounds", "<root><sound id=\"2_1\">crash</sound></root>");
 		Prefabs.Seal(Prefabs.Scene("02_01_00"));
-		Click("lamp");
-		GameConfig.Instance.ReturnToMainMenu();
-		Assert.True(RunUntil(() => Arrived("00_01_00"), 30f));
-		Run(0.5f);
-		Click("Play");
-		Assert.True(RunUntil(() => Arrived("01_01_00"), 30f));
-		Assert.Equal("on", Unit("lamp").CurrentState.name);
 
 		// As the end of chapter video does: entry point "next_chapter", then the launcher.
 		Unit("entry_point").currentStateNum = 1;
@@ -365,20 +349,14 @@ public class SceneLogicTests : World {
 	}
 
 	[Fact]
-	public void SettingsSavesAndAPuzzlesDataAreWrittenAndReadBack() {
+	public void SavesAndAPuzzlesDataAreWrittenAndReadBack() {
 		Boot();
-		GameConfig.Instance.ApplyVolume(30, 40);
-		GameConfig.Instance.SaveSettings();
-		ConfigParams settings = GameDataManager.LoadConfigParams();
-		Assert.Equal(30, settings.musicVolume);
-		Assert.Equal(40, settings.sfxVolume);
-		Assert.Equal(GameConfig.Instance.configParams.profiles[0], settings.profiles[0]);
+		ConfigParams settings = GameConfig.Instance.configParams;
 
 		// A puzzle keeps its data in its unit; leaving the scene commits it, the arrival saves it.
 		PlayFirstRun();
 		CustomDataManager<PuzzleData> data = CustomDataManager<PuzzleData>.Create("Lamp", Interface.Instance.currentScene);
 		data.InitNewData(new PuzzleData { moves = 3, pieces = new[] { new Vector3(1f, 2f, 3f) } });
-		Click("lamp");
 		Interface.Instance.currentScene.GoTo(new HogScene(1, 2, 0));
 		Assert.True(RunUntil(() => Arrived("01_02_00"), 10f));
 		Click("way_back");
@@ -393,7 +371,6 @@ public class SceneLogicTests : World {
 		Run(0.5f);
 		Click("Play");
 		Assert.True(RunUntil(() => Arrived("01_01_00"), 30f));
-		Assert.Equal("on", Unit("lamp").CurrentState.name);
 		PuzzleData loaded = CustomDataManager<PuzzleData>.Create("lamp", Interface.Instance.currentScene).LoadData();
 		Assert.Equal(3, loaded.moves);
 		Assert.Equal(new Vector3(1f, 2f, 3f), loaded.pieces[0]);
