@@ -56,10 +56,10 @@ public static class Host {
 			cfg.startupScene, cfg.loaderScene, string.Join(", ", Array.ConvertAll(cfg.preloadList ?? new HogScene[0], s => s.ToString())));
 	}
 
-	/// <summary> Runs frames for the given time, printing what changed. </summary>
-	public static void Run(float seconds) {
-		for(float t = 0f; t < seconds - 0.001f; t += FrameTime) {
-			StandInDriver.Frame(FrameTime);
+	/// <summary> Runs frames of dt for the given time, printing what changed. </summary>
+	public static void Run(float seconds, float dt = FrameTime) {
+		for(float t = 0f; t < seconds - 0.001f; t += dt) {
+			StandInDriver.Frame(dt);
 			Observe();
 		}
 	}

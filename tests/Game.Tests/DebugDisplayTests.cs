@@ -4,28 +4,14 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-public class DebugDisplayTests
-{
-	public DebugDisplayTests()
-	{
-		StandInDriver.Reset();
-	}
-
-	static void Frames(int count, float dt)
-	{
-		for (int i = 0; i < count; i++)
-			StandInDriver.Frame(dt);
-	}
-
-	static void PressM()
-	{
+public class DebugDisplayTests : World {
+	static void PressM() {
 		StandInDriver.SetKey(KeyCode.M, true);
 		StandInDriver.SetKey(KeyCode.M, false);
 	}
 
 	[Fact]
-	public void FpsChartSamplesIntoItsRingAndDrawsOldestToNewest()
-	{
+	public void FpsChartSamplesIntoItsRingAndDrawsOldestToNewest() {
 		GameObject go = new GameObject("HUDCamera");
 		go.SetActive(false);
 		FpsChart chart = go.AddComponent<FpsChart>();
@@ -33,11 +19,11 @@ public class DebugDisplayTests
 		go.SetActive(true);
 		// Frame times that sum exactly: 13 frames of 1/64 s are one 64 FPS sample, 7 of 1/32 s one
 		// of 32, 2 of 1/8 s one of 8. Five samples wrap the four slots.
-		Frames(1 + 13, 1f / 64);
-		Frames(7, 1f / 32);
-		Frames(2, 1f / 8);
-		Frames(13, 1f / 64);
-		Frames(7, 1f / 32);
+		Run(14f / 64, 1f / 64);
+		Run(7f / 32, 1f / 32);
+		Run(2f / 8, 1f / 8);
+		Run(13f / 64, 1f / 64);
+		Run(7f / 32, 1f / 32);
 		Assert.Equal(1, chart.bufferOffset);
 
 		Assert.Equal(2, StandInDriver.GLBatches.Count);
@@ -51,8 +37,7 @@ public class DebugDisplayTests
 		Assert.Equal(GL.LINES, lines.mode);
 		Assert.Equal(14, lines.vertices.Count);
 		float[] y = { 10f + 3200f / 65, 10f + 800f / 65, 10f + 6400f / 65, 10f + 3200f / 65 };
-		for (int i = 0; i < 3; i++)
-		{
+		for(int i = 0; i < 3; i++) {
 			Assert.Equal(new Vector3(10f + 50 * i, y[i], 0f), lines.vertices[8 + 2 * i]);
 			Assert.Equal(new Vector3(60f + 50 * i, y[i + 1], 0f), lines.vertices[9 + 2 * i]);
 		}
@@ -62,8 +47,7 @@ public class DebugDisplayTests
 	}
 
 	[Fact]
-	public void HudShowsFpsMemoryAndCachesAfterM()
-	{
+	public void HudShowsFpsMemoryAndCachesAfterM() {
 		GameObject config = new GameObject("GameConfig");
 		config.SetActive(false);
 		GameConfig.Instance = config.AddComponent<GameConfig>();
@@ -82,56 +66,42 @@ public class DebugDisplayTests
 		hud.targetText.text = "";
 		go.SetActive(true);
 		Assert.False(hud.bg.activeSelf);
-		Frames(3, 0.02f);
+		Run(0.06f, 0.02f);
 
 		PressM();
-		Frames(9, 0.02f);
+		Run(0.18f, 0.02f);
 		Assert.True(hud.targetText.gameObject.activeSelf);
 		Assert.Equal("", hud.targetText.text);
-		StandInDriver.Frame(0.02f);
+		Run(0.02f, 0.02f);
 		Match m = Regex.Match(hud.targetText.text, @"^FPS: 50\.00\nHeap\(cur/alloc\): (\d+) / (\d+) KB\nApp\(cur/peak\): (\d+) / (\d+) KB\n" +
 			@"SceneCache\(used/max\): 0 / 6\nVideoCache\(er/rd/us/mx\): 1 / 0 / 1 / 5$");
 		Assert.True(m.Success, hud.targetText.text);
 		Assert.True(long.Parse(m.Groups[1].Value) > 0);
 
 		PressM();
-		Frames(2, 0.02f);
+		Run(0.04f, 0.02f);
 		Assert.False(hud.bg.activeSelf);
 		Assert.False(hud.targetText.gameObject.activeSelf);
 	}
 
 	[Fact]
-	public void DebugRedirectorSendsTheLogToTheSaveFolderWhileEnabled()
-	{
-		string old = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-		string dir = Path.Combine(Path.GetTempPath(), "redirect-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(dir);
-		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-		try
-		{
-			DebugRedirector redirector = new GameObject("Debug").AddComponent<DebugRedirector>();
-			Debug.Log("while redirected");
-			redirector.enabled = false;
-			Debug.Log("after the redirect");
-			string[] logs = Directory.GetFiles(dir, "log.txt", SearchOption.AllDirectories);
-			Assert.Single(logs);
-			Assert.Equal("while redirected" + Environment.NewLine, File.ReadAllText(logs[0]));
-		}
-		finally
-		{
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", old);
-			Directory.Delete(dir, true);
-		}
+	public void DebugRedirectorSendsTheLogToTheSaveFolderWhileEnabled() {
+		DebugRedirector redirector = new GameObject("Debug").AddComponent<DebugRedirector>();
+		Debug.Log("while redirected");
+		redirector.enabled = false;
+		Debug.Log("after the redirect");
+		string[] logs = Directory.GetFiles(ConfigHome, "log.txt", SearchOption.AllDirectories);
+		Assert.Single(logs);
+		Assert.Equal("while redirected" + Environment.NewLine, File.ReadAllText(logs[0]));
 	}
 
 	[Fact]
-	public void GLRectsOutlinesItsTwoRectsInOrthoSpace()
-	{
+	public void GLRectsOutlinesItsTwoRectsInOrthoSpace() {
 		StandInDriver.SetScreen(1000, 500, false);
 		GameObject go = new GameObject("Camera");
 		go.AddComponent<Camera>();
 		go.AddComponent<GLRects>().mat = new Material("Shader \"Lines\" { }");
-		StandInDriver.Frame(0.02f);
+		Run(0.02f, 0.02f);
 
 		Assert.Equal(2, StandInDriver.GLBatches.Count);
 		StandInDriver.GLBatch second = StandInDriver.GLBatches[1];
@@ -145,8 +115,7 @@ public class DebugDisplayTests
 	}
 
 	[Fact]
-	public void TextFieldReplacesTheTextMeshAndTakesTyping()
-	{
+	public void TextFieldReplacesTheTextMeshAndTakesTyping() {
 		GameObject cam = new GameObject("InterfaceCamera");
 		cam.AddComponent<Camera>();
 		cam.AddComponent<InterfaceCamera>();
@@ -159,13 +128,13 @@ public class DebugDisplayTests
 		OnGUITextForTextMesh field = go.AddComponent<OnGUITextForTextMesh>();
 		field.targetText = mesh;
 		field.text = "Player";
-		StandInDriver.Frame(0.02f);
+		Run(0.02f, 0.02f);
 		Assert.False(name.activeSelf);
 
 		// The first OnGUI focused the field and selected all, so typing replaces the text.
 		StandInDriver.TypeText("Anna");
-		StandInDriver.Frame(0.02f);
+		Run(0.02f, 0.02f);
 		Assert.Equal("Anna", field.text);
-		Assert.DoesNotContain(StandInDriver.LogLines, l => l.Contains("Exception"));
+		Assert.Empty(Exceptions);
 	}
 }

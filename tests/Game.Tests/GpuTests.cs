@@ -1,11 +1,9 @@
 using UnityEngine;
 using Xunit;
 
-public class GpuTests
-{
+public class GpuTests : World {
 	[Fact]
-	public void EachVendorTestRejectsItsCardsAndPassesOthers()
-	{
+	public void EachVendorTestRejectsItsCardsAndPassesOthers() {
 		Assert.False(new IntelGPUTest().Test(0x8086, 0x2A42));
 		Assert.True(new IntelGPUTest().Test(0x8086, 0x0166));
 		Assert.True(new IntelGPUTest().Test(0x10DE, 0x2A42));
@@ -19,9 +17,7 @@ public class GpuTests
 	}
 
 	[Fact]
-	public void GeneralTestReadsTheSystemInfo()
-	{
-		StandInDriver.Reset();
+	public void GeneralTestReadsTheSystemInfo() {
 		StandInDriver.SetSystemInfo("graphicsMemorySize", 512);
 		Assert.True(new GeneralGPUTest().Test(0, 0));
 		StandInDriver.SetSystemInfo("graphicsMemorySize", 256);

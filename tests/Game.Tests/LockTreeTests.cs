@@ -1,12 +1,9 @@
 using UnityEngine;
 using Xunit;
 
-public class LockTreeTests
-{
+public class LockTreeTests : World {
 	[Fact]
-	public void SceneLockBlocksThroughThePortAndReleases()
-	{
-		StandInDriver.Reset();
+	public void SceneLockBlocksThroughThePortAndReleases() {
 		GameObject root = new GameObject("Root");
 		root.AddComponent<HLMNode>();
 		GameObject portObj = new GameObject("port");

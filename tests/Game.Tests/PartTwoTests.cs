@@ -1,22 +1,9 @@
 using UnityEngine;
 using Xunit;
 
-public class PartTwoTests
-{
-	public PartTwoTests()
-	{
-		StandInDriver.Reset();
-	}
-
-	static void Run(float seconds)
-	{
-		for (float t = 0; t < seconds; t += 0.05f)
-			StandInDriver.Frame(0.05f);
-	}
-
+public class PartTwoTests : World {
 	[Fact]
-	public void TimedObjectDestructorDestroysItsObjectAfterTimeOut()
-	{
+	public void TimedObjectDestructorDestroysItsObjectAfterTimeOut() {
 		GameObject go = new GameObject("smoke");
 		Transform child = new GameObject("spark").transform;
 		child.parent = go.transform;
@@ -29,8 +16,7 @@ public class PartTwoTests
 	}
 
 	[Fact]
-	public void TimedObjectDestructorDetachesChildrenWhenAsked()
-	{
+	public void TimedObjectDestructorDetachesChildrenWhenAsked() {
 		GameObject go = new GameObject("smoke");
 		go.SetActive(false);
 		Transform child = new GameObject("spark").transform;
@@ -47,8 +33,7 @@ public class PartTwoTests
 	}
 
 	[Fact]
-	public void AnimationSheetStepsTheTextureThroughTheSheet()
-	{
+	public void AnimationSheetStepsTheTextureThroughTheSheet() {
 		GameObject go = new GameObject("sheet");
 		go.AddComponent<MeshRenderer>();
 		go.AddComponent<temp_animation_sheet>();
@@ -58,8 +43,7 @@ public class PartTwoTests
 		Assert.Equal(new Vector2(0.25f, 0.25f), go.renderer.material.GetTextureScale("_MainTex"));
 	}
 
-	static AnimationClip Clip(string name, float length)
-	{
+	static AnimationClip Clip(string name, float length) {
 		AnimationClip clip = new AnimationClip();
 		clip.name = name;
 		StandInDriver.SetLength(clip, length);
@@ -67,8 +51,7 @@ public class PartTwoTests
 	}
 
 	[Fact]
-	public void AnimationSequencerQueuesIdleThenWalkAndPlaysTheGlobalWalkAfterIdle()
-	{
+	public void AnimationSequencerQueuesIdleThenWalkAndPlaysTheGlobalWalkAfterIdle() {
 		AnimationClip idle = Clip("idle", 1f), walk = Clip("walk", 1f);
 		GameObject go = new GameObject("sequencer");
 		Animation own = go.AddComponent<Animation>();
@@ -93,8 +76,7 @@ public class PartTwoTests
 	}
 
 	[Fact]
-	public void AnimBlendMixesTheGhostOverTheIdleOnLayerTen()
-	{
+	public void AnimBlendMixesTheGhostOverTheIdleOnLayerTen() {
 		GameObject go = new GameObject("governor");
 		Animation anim = go.AddComponent<Animation>();
 		anim.AddClip(Clip("governor_idle", 2f), "governor_idle");

@@ -129,8 +129,9 @@ public abstract class World : IDisposable {
 		Assert.True(RunUntil(() => Arrived(scene), 10f), "not in " + scene + ": " + Scene);
 	}
 
-	public static void Run(float seconds) {
-		Host.Run(seconds);
+	/// <summary> Frames of dt for the time given. </summary>
+	public static void Run(float seconds, float dt = Host.FrameTime) {
+		Host.Run(seconds, dt);
 	}
 
 	/// <summary> Frames of dt until the condition holds (true) or the time is out (false). </summary>
@@ -138,7 +139,7 @@ public abstract class World : IDisposable {
 		for(float t = 0f; t < maxSeconds; t += dt) {
 			if(done())
 				return true;
-			StandInDriver.Frame(dt);
+			Host.Run(dt, dt);
 		}
 		return done();
 	}
