@@ -56,9 +56,9 @@ public static class Host {
 			cfg.startupScene, cfg.loaderScene, string.Join(", ", Array.ConvertAll(cfg.preloadList ?? new HogScene[0], s => s.ToString())));
 	}
 
-	/// <summary> Runs frames of dt for the given time, printing what changed. </summary>
+	/// <summary> Runs frames of dt for the given time, printing what changed; none once the game has asked to quit. </summary>
 	public static void Run(float seconds, float dt = FrameTime) {
-		for(float t = 0f; t < seconds - 0.001f; t += dt) {
+		for(float t = 0f; t < seconds - 0.001f && !StandInDriver.QuitRequested; t += dt) {
 			StandInDriver.Frame(dt);
 			Observe();
 		}

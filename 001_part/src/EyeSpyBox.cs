@@ -74,6 +74,10 @@ public class EyeSpyBox : EyeSpyBase
 				// than replaying the opening.
 				puzzleSolvedAnimation["02_05_03_CapOpen"].normalizedTime = 1.0f;
 				puzzleSolvedAnimation.Play();
+				for(int i = 0; i < boxCrystalls.Length; ++i)
+				{
+					ShowObject(boxCrystalls[i].transform, false, true, false);
+				}
 			}
 			
 			for(int i = 0; i < showHideObjects.Count; ++i)
@@ -236,6 +240,7 @@ public class EyeSpyBox : EyeSpyBase
 		{
 			ShowObject(boxCrystalls[i].transform, false, true, false);
 		}
+		SaveGame(true);
 	}
 	
 	protected override void SaveGame(bool commit = false)

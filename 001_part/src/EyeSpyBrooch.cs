@@ -54,6 +54,9 @@ public class EyeSpyBrooch : EyeSpyBase {
             puzzleSolved = saveData.puzzleSolved;
             if ( puzzleSolved ) {
                 ShowObject(broochHider, false, true, false);
+                for ( int i = 0; i < broochSymbols.Length; i++ ) {
+                    ShowObject(broochSymbols[i].transform, false, true, false);
+                }
             }
             for ( int i = 0; i < showHideObjects.Count; i++ ) {
                 ShowObject(showHideObjects[i], saveData.renderedObjects[i], true, false);

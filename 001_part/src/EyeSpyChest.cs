@@ -108,7 +108,7 @@ public class EyeSpyChest: EyeSpyBase
 			{
 				// Puts the OpenBox clip at its end so a box saved as solved shows open instead of
 				// animating again.
-				puzzleSolvedAnimation["OpenBox"].normalizedTime = puzzleSolvedAnimation["OpenBox"].length;
+				puzzleSolvedAnimation["OpenBox"].normalizedTime = 1.0f;
 				puzzleSolvedAnimation.Play();
 			}
 			for (int i = 0; i < showHideObjects.Count; i++)

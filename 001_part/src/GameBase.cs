@@ -6,9 +6,12 @@ using UnityEngine;
 /// and SkipPuzzle. A finished puzzle moves its unit to the next state and may close its closeup.
 /// </summary>
 public abstract class GameBase : GameSceneBaseComponent {
-	// Puzzle objects sit on layer 0 in a scene and on 10 in a closeup (GameScene.Activate); the
-	// frame layers 2 and 12 take no clicks.
-	public const int LAYER_MASK = (1 << 0) | (1 << 10);
+	// Puzzle objects sit on layer 0 in a scene and on 10 in a closeup (GameScene.Activate); a puzzle
+	// raycasts its own scene's layer, so neither the frame layers 2 and 12 nor the scene under an
+	// open closeup take its clicks.
+	public int LAYER_MASK {
+		get { return 1 << (Master.isCloseup ? 10 : 0); }
+	}
 
 	public string unitName;
 	protected bool canSkip;

@@ -1540,7 +1540,10 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
         {
             bool goBackResult = currentScene.CheckGoBack();
             if (goBackResult)
+            {
                 currentScene.GoBack();
+                DisableISpyPanel();
+            }
             return goBackResult;
         }
         return false;

@@ -33,11 +33,13 @@ public abstract class MiniGameBase : GameBase {
 	}
 
 	/// <summary>
-	/// Runs once: later wins or a skip that ends after a win change nothing.
+	/// Runs once: later wins or a skip that ends after a win change nothing. A won game takes no
+	/// more input, as one loaded solved.
 	/// </summary>
 	protected void PuzzleSolved() {
 		if (solved) return;
 		solved = true;
+		missingDetailFound = false;
 		canSkip = false;
 		if (SkipButton.Instance != null) SkipButton.Instance.Unarm();
 		PuzzleAttemptStateChange();

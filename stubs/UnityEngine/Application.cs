@@ -7,6 +7,7 @@ namespace UnityEngine
 	{
 		internal static int w = 1024, h = 768;
 		internal static bool full;
+		internal static Resolution display = new Resolution { width = 1024, height = 768 };
 
 		public static int width { get { return w; } }
 		public static int height { get { return h; } }
@@ -15,8 +16,8 @@ namespace UnityEngine
 
 		public static Resolution currentResolution { get { return new Resolution { width = w, height = h }; } }
 
-		// Just the current size.
-		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
+		// Just the display's size, set by the driver.
+		public static Resolution[] resolutions { get { return new[] { display }; } }
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
@@ -29,6 +30,7 @@ namespace UnityEngine
 		{
 			w = 1024;
 			h = 768;
+			display = new Resolution { width = 1024, height = 768 };
 			full = false;
 			showCursor = true;
 		}

@@ -34,7 +34,12 @@ namespace UnityEngine
 		// Characters for Input.inputString in the next frame ('\b' is backspace).
 		public static void TypeText(string text) { Input.typed += text; }
 
-		public static void SetScreen(int width, int height, bool fullScreen) { Screen.SetResolution(width, height, fullScreen); }
+		// The display's size (its one mode) and the game's screen.
+		public static void SetScreen(int width, int height, bool fullScreen)
+		{
+			Screen.display = new Resolution { width = width, height = height };
+			Screen.SetResolution(width, height, fullScreen);
+		}
 
 		public static void SetPaths(string dataPath, string streamingAssetsPath, string persistentDataPath)
 		{

@@ -47,6 +47,27 @@ public class EyeSpyTests : EyeSpyWorld {
 		Finish("box", "prize", "item1", "item2");
 	}
 
+	/// <summary> Solved and left before the prize is taken: back in, the prize can be taken and the crystals stay gone. </summary>
+	[Fact]
+	public void BoxSolvedAndLeftComesBackSolved() {
+		Start(Box(3));
+		Clicks("crystal", 0, 1, 2, 3);
+		Run(0.6f);
+		EyeSpyScenes.Leave();
+		OpenCloseup(EyeSpyScenes.Closeup);
+		Assert.False(EyeSpyScenes.Shown("crystal0"));
+		Assert.Equal(Interface.ISpyObjectState.Reachable, Get<EyeSpyCollectableItem>("prize").state);
+		Finish("box", "prize", "item0", "item1", "item2");
+	}
+
+	[Fact]
+	public void LeavingByAClickOutsideClosesTheFindList() {
+		Start(Box(3));
+		EyeSpyScenes.Leave();
+		Assert.Empty(EyeSpyScenes.FindList());
+		Assert.NotEqual(Interface.State.ISpy, Interface.Instance.curState);
+	}
+
 	[Fact]
 	public void BroochOpensOnTheSymbolsInOrder() {
 		EyeSpyBrooch p = EyeSpyScenes.Puzzle<EyeSpyBrooch>("brooch", 3);
@@ -71,6 +92,9 @@ public class EyeSpyTests : EyeSpyWorld {
 		Run(0.6f);
 		Assert.False(EyeSpyScenes.Shown("hider"));
 		Assert.True(EyeSpyScenes.Shown("prize"));
+		EyeSpyScenes.Leave();
+		OpenCloseup(EyeSpyScenes.Closeup);
+		Assert.False(EyeSpyScenes.Shown("symbol0"));
 		Finish("brooch", "prize", "item1", "item2");
 	}
 
@@ -177,6 +201,10 @@ public class EyeSpyTests : EyeSpyWorld {
 			}
 		}
 		Assert.True(EyeSpyScenes.Shown("prize"));
+		EyeSpyScenes.Leave();
+		bool replayed = false;
+		OpenCloseup(EyeSpyScenes.Closeup, () => replayed |= GameObject.Find("puzzle") != null && Get<Animation>("puzzle").isPlaying);
+		Assert.False(replayed);
 		Finish("chest", "prize", "item1", "item2");
 	}
 

@@ -13,9 +13,13 @@ public class MiniGamesBTests : World {
 		get { return CloseupCamera.Instance.Cam; }
 	}
 
-	void Open(Action<string> build, string scene, string unit) {
+	/// <summary> Chapter 1 over 01_01_00 (emptied, or built by hub), the game's unit loaded, into its closeup. </summary>
+	void Open(Action<string> build, string scene, string unit, Action<GameObject> hub = null) {
 		Boot();
-		Prefabs.Seal(Prefabs.Scene("01_01_00"));
+		GameScene first = Prefabs.Scene("01_01_00");
+		if(hub != null)
+			hub(first.gameObject);
+		Prefabs.Seal(first);
 		build(scene);
 		PlayFirstRun();
 		MiniGameScenesB.LoadUnit(unit, scene);
@@ -58,6 +62,29 @@ public class MiniGamesBTests : World {
 		Assert.True(Find("Lamp").gameObject.activeSelf);
 		Assert.Equal("solved", State("discocircles"));
 		Assert.Empty(Exceptions);
+	}
+
+	[Fact]
+	public void AWonGameTakesNoMoreMoves() {
+		Open(MiniGameScenesB.DiscoCircles, "01_05_01", "discocircles");
+		while(Angle("Disc") != 0) {
+			ClickAt(new Vector3(-0.1f, 0f, 0f));
+			Run(0.5f);
+		}
+		ClickAt(new Vector3(-0.1f, 0f, 0f));
+		Run(0.5f);
+		Assert.Equal(0, Angle("Disc"));
+		Assert.True(Find("Lamp").gameObject.activeSelf);
+	}
+
+	/// <summary> The scene under the closeup has a wall over the disc; the click still turns the disc. </summary>
+	[Fact]
+	public void APuzzleInACloseupTakesClicksBeforeTheSceneUnderIt() {
+		Open(MiniGameScenesB.DiscoCircles, "01_05_01", "discocircles", hub => Prefabs.Box(Prefabs.Child(hub, "Wall", 0f, 0f, -1f), 1f, 1f));
+		int angle = Angle("Disc");
+		ClickAt(new Vector3(-0.1f, 0f, 0f));
+		Run(0.5f);
+		Assert.NotEqual(angle, Angle("Disc"));
 	}
 
 	[Fact]

@@ -123,10 +123,14 @@ public abstract class World : IDisposable {
 		v.stateChangeMap = new FromStateMapElement[0];
 	}
 
-	/// <summary> From the current scene into the closeup, as a closeup portal goes, until it has arrived. </summary>
-	public static void OpenCloseup(string scene) {
+	/// <summary> From the current scene into the closeup, as a closeup portal goes, until it has arrived (watch runs each frame). </summary>
+	public static void OpenCloseup(string scene, Action watch = null) {
 		Assert.True(Interface.Instance.currentScene.GoTo(HogScene.Parse(scene), new CloseupParams()));
-		Assert.True(RunUntil(() => Arrived(scene), 10f), "not in " + scene + ": " + Scene);
+		Assert.True(RunUntil(() => {
+			if(watch != null)
+				watch();
+			return Arrived(scene);
+		}, 10f), "not in " + scene + ": " + Scene);
 	}
 
 	/// <summary> Frames of dt for the time given. </summary>
