@@ -121,6 +121,7 @@ public class ChapterLauncher : GameSceneBaseComponent, ISceneActivationEventsRec
 				{
 					Debug.LogWarning("Core chapter data load failed!");
 					Application.Quit();
+					break;
 				}
 
 				chapterConfig = loadMenu ? GameConfig.Instance.globalChapterConfig : GameConfig.Instance.currentChapterConfig;

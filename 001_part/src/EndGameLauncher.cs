@@ -73,6 +73,7 @@ public class EndGameLauncher : GameSceneBaseComponent, ISceneActivationEventsRec
 				{
 					Debug.LogWarning("Core chapter data load failed!");
 					Application.Quit();
+					break;
 				}
 
 				chapterConfig = new ChapterConfig();

@@ -409,9 +409,9 @@ public class EyeSpyInjun : EyeSpyBase
 	protected override void SaveGame(bool commit = false)
 	{
 		// puzzle items found save
-		if (null == saveData.puzzleItemsFound)
+		if (null == saveData.puzzleItemsFound || saveData.puzzleItemsFound.Length != puzzleItems.Length)
 		{
-			// This is allocated only when null, sized to puzzleItems.
+			// Allocated when missing or of another size, sized to puzzleItems.
 			saveData.puzzleItemsFound = new bool[puzzleItems.Length];
 		}
 

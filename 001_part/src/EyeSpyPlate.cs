@@ -290,8 +290,8 @@ public class EyeSpyPlate: EyeSpyBase
 
 	protected override void SaveGame(bool commit = false)
 	{
-		// Sized only once, from the puzzleItems count at the first save.
-		if (saveData.puzzleItemsFound == null)
+		// Sized from the puzzleItems count when missing or of another size.
+		if (saveData.puzzleItemsFound == null || saveData.puzzleItemsFound.Length != puzzleItems.Length)
 			saveData.puzzleItemsFound = new bool[puzzleItems.Length];
 		for (int i = 0; i < puzzleItems.Length; i++)
 		{

@@ -189,7 +189,7 @@ public static class GameDataManager {
          strId = StringsHelper.Create( -1, -1, null );
          return false;
       }
-      if( !int.TryParse( ids[1], out strNum ) ) {
+      if( ids.Length < 2 || !int.TryParse( ids[1], out strNum ) ) {
          strId = StringsHelper.Create( -1, -1, null );
          return false;
       }
@@ -1003,7 +1003,7 @@ public static class GameDataManager {
                   if( !int.TryParse( ids[0], out id0 ) ) {
                      isSuccess = false;
                      reader.ReadToNextSibling( "string" );
-                  } else if( !int.TryParse( ids[1], out id1 ) ) {
+                  } else if( ids.Length < 2 || !int.TryParse( ids[1], out id1 ) ) {
                      isSuccess = false;
                      reader.ReadToNextSibling( "string" );
                   } else {
@@ -1114,7 +1114,7 @@ public static class GameDataManager {
                   if( !int.TryParse( ids[0], out id0 ) ) {
                      isSuccess = false;
                      reader.ReadToNextSibling( "sound" );
-                  } else if( !int.TryParse( ids[1], out id1 ) ) {
+                  } else if( ids.Length < 2 || !int.TryParse( ids[1], out id1 ) ) {
                      isSuccess = false;
                      reader.ReadToNextSibling( "sound" );
                   } else {

@@ -17,7 +17,7 @@ public abstract class GameSceneRichComponent: GameSceneBaseComponent, IHoverSlav
     protected virtual void OnEnable() {
         // Components enabled while the scene is not running register nothing. Activation sets
         // isRunning before enabling them.
-        if (!Master.isRunning) {
+        if (Master == null || !Master.isRunning) {
             return;
         }
 
@@ -33,7 +33,7 @@ public abstract class GameSceneRichComponent: GameSceneBaseComponent, IHoverSlav
     }
 
     protected virtual void OnDisable() {
-        if (!Master.isRunning) {
+        if (Master == null || !Master.isRunning) {
             return;
         }
 

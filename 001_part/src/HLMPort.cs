@@ -84,8 +84,10 @@ public class HLMPort : HLMNodeBase
     protected override void OnDisable()
     {
         // The target is kept, so a port that is enabled again still forwards to its previous
-        // target.
-        ports.Remove(targetID.ToUpper());
+        // target. Only this port's own entry is removed.
+        HLMPort registered;
+        if (ports.TryGetValue(targetID.ToUpper(), out registered) && registered == this)
+            ports.Remove(targetID.ToUpper());
         
         if (rootNode == this)
             rootNode = null;

@@ -398,15 +398,15 @@ public static class HelperFuncs
 
         for (int i = 0; i < new_height; ++i)
         {
-            // Half-pixel shifted mapping: the truncated py is the base row and ydiff is the
+            // Half-pixel shifted mapping: the floored py is the base row and ydiff is the
             // fractional part that drives the weights.
             py = (float)i * y_ratio - 0.5f;
-            y = (int)py;
+            y = (int)Mathf.Floor(py);
             ydiff = py - (float)y;
             for (int j = 0; j < new_width; ++j)
             {
                 px = (float)j * x_ratio - 0.5f;
-                x = (int)px;
+                x = (int)Mathf.Floor(px);
                 xdiff = px - (float)x;
 
                 //Initialize new pixel value

@@ -90,6 +90,12 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
         return true;
     }
 
+    private void OnDestroy()
+    {
+        if (inventoryLock != null)
+            inventoryLock.RemoveEventsReceiver(this);
+    }
+
     protected override bool Awake()
     {
         if (!base.Awake())

@@ -120,7 +120,8 @@ public class Pair
 			}
 			else
 			{
-				HOTween.To (obj, 0.6f, tweenParams.NewProp ("position", new PlugVector3 (primaryOriginalPosition)));
+				// The reused parameters would keep an earlier tween's callback.
+				HOTween.To (obj, 0.6f, tweenParams.NewProp ("position", new PlugVector3 (primaryOriginalPosition)).OnComplete ((TweenDelegate.TweenCallback)null));
 			}
 		}
 		else

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class Portal_Activator: GameSceneRichComponent, ICloseupEventsReceiver, ISceneActivationEventsReceiver {
 
-	private bool autoHoverOut = true;
+	private bool autoHoverOut = false;
 	public GameObject clickEffectPlane;
 	[HideInInspector] public CloseupParams closeupParams;
 	public HogScene scene;

@@ -113,7 +113,7 @@ public class ProfilesPopup : ServicePopupBase
 
 		for (int i = 0; i < profileSlotsTexts.Length; i++)
 		{
-			profileSlotsTexts[i].collider.enabled = true;
+			profileSlotsTexts[i].collider.enabled = false;
 		}
 
 		settingsLockNode.IsLocked = false;

@@ -27,8 +27,8 @@ public class TutorialPage_InventoryObject : TutorialPage_BaseWithRadius {
 			return;
 
 		if(CheckSymbols()) {
-			// Completion is recorded before the slot lookup. If the unit is not in the inventory,
-			// the page ends without being shown.
+			// Completion is recorded before the slot lookup. If the unit is not in a shown slot,
+			// the page ends without being shown and only activates its unit.
 			TutorialManager.Instance.NotifyPageCompletion(UniqueKey);
 			this.enabled = false;
 
@@ -38,7 +38,10 @@ public class TutorialPage_InventoryObject : TutorialPage_BaseWithRadius {
 			}
 
 			int slot = Interface.Instance.FindSlot(unitName);
-			if(slot == -1) return;
+			if(slot == -1) {
+				ActivateUnit();
+				return;
+			}
 
 			InputHelper.Instance.RegisterTutorialConstraint(this);
 

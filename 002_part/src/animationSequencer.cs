@@ -18,7 +18,8 @@ public partial class animationSequencer : MonoBehaviour {
     }
 
     public virtual void Update() {
-        // Queued every frame, so idle and walk keep alternating.
+        // Queued again once both have played, so idle and walk keep alternating.
+        if (localCharacter.animation.isPlaying) return;
         localCharacter.animation.CrossFadeQueued(idle.name);
         localCharacter.animation.CrossFadeQueued(walk.name);
     }

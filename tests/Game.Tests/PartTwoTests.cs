@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -73,6 +75,10 @@ public class PartTwoTests : World {
 		Run(0.7f);
 		Assert.True(body.IsPlaying("walk"));
 		Assert.True(own.IsPlaying("globalWalk"));
+		Run(1f);
+		Assert.True(body.IsPlaying("idle"));
+		// The two clips and one queued walk: nothing piles up frame by frame.
+		Assert.Equal(3, ((IList)typeof(Animation).GetField("states", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(body)).Count);
 	}
 
 	[Fact]

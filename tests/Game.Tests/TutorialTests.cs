@@ -84,6 +84,8 @@ public class TutorialTests : World {
 			TutorialPage_InventoryObject page = Page<TutorialPage_InventoryObject>(s, 0, 11);
 			page.symbols = new[] { "key.in_inventory" };
 			page.unitName = "key";
+			// The lamp never comes into the bar: its page only moves the tutorial on.
+			Page<TutorialPage_InventoryObject>(s, 1, 11).unitName = "lamp";
 		});
 		Click("key");
 		StandInDriver.SetMousePosition(512f, 10f);
@@ -96,7 +98,7 @@ public class TutorialTests : World {
 		Click("lamp");
 		Assert.Equal("off", Unit("lamp").CurrentState.name);
 		Click("key");
-		Assert.Equal("step1", Step);
+		Assert.True(RunUntil(() => Step == "step2", 1f), "the page of an item not in the bar held the tutorial at " + Step);
 		Assert.Equal(0, Interface.Instance.InvPanelLocksNum);
 		Assert.Equal(0, Interface.Instance.FindSlot("key"));
 		Assert.Empty(Exceptions);
