@@ -21,7 +21,7 @@ public class ColorsRowsGameCell {
 		set {
 			_item = value;
 			if (_item != null) {
-				_item.itemTransform.position = position;
+				_item.itemTransform.localPosition = position;
 			}
 		}
 	}

@@ -264,9 +264,9 @@ public class RotatingPuzzleGame : MiniGameBase, IInputSlave
         piece.parent = centerContainer;
         float localRotation = Mathf.Floor(piece.localRotation.eulerAngles.z);               // storing actual values
         float refLocalRotation = Mathf.Floor(piecesLocalRotations[pieceIndex].eulerAngles.z);
-        // Angles are floored to whole degrees and must differ by less than 5. For example, 47.8
-        // against 45.2 gives 47 − 45 = 2, which is accepted.
-        bool allowed = System.Math.Abs(localRotation - refLocalRotation) < 5;
+        // Angles are floored to whole degrees and must differ by less than 5 either way round the
+        // circle. For example, 47.8 against 45.2 gives 47 − 45 = 2, and 359.7 against 0 gives 1.
+        bool allowed = System.Math.Abs(Mathf.DeltaAngle(localRotation, refLocalRotation)) < 5;
         // Captured while the piece is shifted, so this is its attached position.
         Vector3 refPosition = piece.position;
         piece.Translate(0, 0.25f, -0.3f, Space.Self);                        // recovering transform

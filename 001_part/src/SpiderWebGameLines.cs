@@ -106,7 +106,7 @@ public class SpiderWebGameLines : MonoBehaviour
 
 	/// <summary>
 	/// Runs on every drag frame and during fly-back and skip tweens. Every strand is tested against
-	/// every strand that shares none of its knots, and all flags are set before any drawing.
+	/// every complete strand that shares none of its knots, and all flags are set before any drawing.
 	/// </summary>
 	public void Redraw()
 	{
@@ -156,7 +156,8 @@ public class SpiderWebGameLines : MonoBehaviour
 		for (int i = 0; i < lines.Length; i++)
 		{
 			SpiderWebGameLine line2 = lines[i];
-			if (line2 == line)
+			// A strand missing an endpoint has no renderer and is no partner either.
+			if (line2 == line || lineRenderers[i] == null)
 			{
 				continue;
 			}

@@ -21,6 +21,8 @@ namespace UnityEngine
 		public static int Max(int a, int b) { return a > b ? a : b; }
 		public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
 		public static float Clamp01(float value) { return value < 0f ? 0f : value > 1f ? 1f : value; }
+		// The shortest signed difference from current to target in degrees, in (-180, 180].
+		public static float DeltaAngle(float current, float target) { float delta = ((target - current) % 360f + 360f) % 360f; return delta > 180f ? delta - 360f : delta; }
 	}
 
 	public static class Random

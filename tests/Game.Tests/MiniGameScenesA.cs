@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// Closeups of 01_01_00 holding one mini-game each (AngelsGame, BlocksGame, ColorCirclesGame,
-/// ColorationGame, ColorsRowsGame, DiscGame): the game at the origin under its GameScene, with a
+/// ColorationGame, ColorsRowsGame, DiscGame): the game under its GameScene (ColorsRows off the origin), with a
 /// MiniGame_Visualizer on its unit, whose states are missing, playable (the skip armed) and solved.
 /// Parts are boxes with a placeholder renderer; where parts repeat they are built from tables.
 /// </summary>
@@ -179,9 +179,9 @@ public static class MiniGameScenesA {
 		return Seal(game);
 	}
 
-	/// <summary> Twelve items on a 4 x 3 grid, 0.2 apart: colour by row, type by column. </summary>
+	/// <summary> Twelve items on a 4 x 3 grid, 0.2 apart: colour by row, type by column; the game at (0.1, 0.05). </summary>
 	public static GameScene BuildColorsRows() {
-		ColorsRowsGame game = Game<ColorsRowsGame>(ColorsRows, "colorsrows");
+		ColorsRowsGame game = Game<ColorsRowsGame>(ColorsRows, "colorsrows", 0.1f, 0.05f);
 		game.items = new ColorsRowsGameItem[12];
 		for(int i = 0; i < 12; i++) {
 			game.items[i] = new ColorsRowsGameItem();

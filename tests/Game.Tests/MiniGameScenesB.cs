@@ -124,7 +124,7 @@ public static class MiniGameScenesB {
 
 	/// <summary>
 	/// Seven knots (the skip's layout is the untangled web) with node 6 authored away, so that three
-	/// strands cross; the spider is the missing detail.
+	/// strands cross, and a ninth strand whose second knot is unassigned; the spider is the missing detail.
 	/// </summary>
 	public static void SpiderWeb(string scene) {
 		SpiderWebGame g = Game<SpiderWebGame>(scene, "spiderweb");
@@ -139,12 +139,14 @@ public static class MiniGameScenesB {
 		g.linesManager.lineMaterial = Mat();
 		g.linesManager.intersectedLineMaterial = Mat();
 		int[] ends = { 1, 0, 0, 2, 2, 4, 0, 5, 5, 6, 6, 4, 6, 3, 1, 3 };
-		g.linesManager.lines = new SpiderWebGameLine[8];
+		g.linesManager.lines = new SpiderWebGameLine[9];
 		for(int i = 0; i < 8; i++) {
 			g.linesManager.lines[i] = new SpiderWebGameLine();
 			g.linesManager.lines[i].point1 = g.nodes[ends[2 * i]];
 			g.linesManager.lines[i].point2 = g.nodes[ends[2 * i + 1]];
 		}
+		g.linesManager.lines[8] = new SpiderWebGameLine();
+		g.linesManager.lines[8].point1 = g.nodes[3];
 		Seal(g);
 	}
 }

@@ -193,7 +193,7 @@ public class MiniGamesATests : World {
 	}
 
 	static int ItemAt(int cell) {
-		return Enumerable.Range(0, 12).First(i => (Find("Item" + i).position - ItemCell(cell)).magnitude < 0.01f);
+		return Enumerable.Range(0, 12).First(i => (Find("Item" + i).localPosition - ItemCell(cell)).magnitude < 0.01f);
 	}
 
 	[Fact]

@@ -170,6 +170,8 @@ public class MiniGamesBTests : World {
 	[Fact]
 	public void RotatingPuzzleIsSolvedWhenEveryPieceIsAttached() {
 		Open(MiniGameScenesB.RotatingPuzzle, "01_05_05", "rotating");
+		// Piece 0 (angle 0) drifted just below it: 359.7 against the centre still fits.
+		Find("Piece0").Rotate(0f, 0f, -0.3f);
 		for(int i = 0; i < 8; i++) {
 			Assert.Equal("placed", State("rotating"));
 			Attach(i);
