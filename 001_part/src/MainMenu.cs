@@ -303,11 +303,13 @@ public class MainMenu : GameSceneBaseComponent, ISceneActivationEventsReceiver
 			newGameRenderer.material = null;
 			optionsRenderer.material = null;
 			quitRenderer.material = null;
+			promoRenderer.material = null;
 			logoImage.Dispose();
 			playImage.Dispose();
 			newGameImage.Dispose();
 			optionsImage.Dispose();
 			quitImage.Dispose();
+			promoImage.Dispose();
 		}
 	}
 

@@ -58,7 +58,7 @@ public class OnGUITextForTextMesh : MonoBehaviour
 		
 		textPos.x = lt.x - widthIncrement/2.0f;
 		// GUI coordinates count y from the top and screen points from the bottom, so y is flipped.
-		textPos.y = -lt.y + Screen.height;
+		textPos.y = -rb.y + Screen.height;
 		textPos.width = rb.x - lt.x + widthIncrement;
 		textPos.height = rb.y - lt.y + heightIncrement;
 

@@ -192,19 +192,18 @@ public class Particle_Visualizer : UnitVisualizer, IHoverSlave {
 		phase = -1;
 		pendingState = null;
 		timeLeft = -1f;
+		Action unrefLock = unrefLockAction;
+		unrefLockAction = null;
 		enabled = false;
 		// With noBlock, the queue was already processed at start, so only the lock is released
 		// here.
 		if( noBlock ) 
 		{
-			if( unrefLockAction != null ) 
-				unrefLockAction();
+			if( unrefLock != null ) 
+				unrefLock();
 		}
 		else
-			CompleteStateChange( unrefLockAction );
-		
-		// Cleared so the same lock is never released twice.
-		unrefLockAction = null;
+			CompleteStateChange( unrefLock );
 	}
 	
 	/////////////////////////////////////////////

@@ -371,20 +371,21 @@ public class ShowHide_Visualizer : UnitVisualizer, IHoverSlave
         phase = -1;
         pendingState = -1;
         timeLeft = 0;
+        System.Action unrefLock = unrefLockAction;
+        unrefLockAction = null;
         
         enabled = false;
         if(noBlock)
         {
-            if(unrefLockAction != null)
+            if(unrefLock != null)
             {
-                unrefLockAction();
+                unrefLock();
             }
         }
         else
         {
-            CompleteStateChange(unrefLockAction);
+            CompleteStateChange(unrefLock);
         }
-        unrefLockAction = null;
     }
 
     /// <summary>

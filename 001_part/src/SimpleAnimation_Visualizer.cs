@@ -312,19 +312,20 @@ public class SimpleAnimation_Visualizer : UnitVisualizer, IHoverSlave
         phase = -1;
         pendingState = null;
         currentClip = null;
+        System.Action unrefLock = unrefLockAction;
+        unrefLockAction = null;
         
         enabled = false;
         if(noBlock)
         {
-            if(unrefLockAction != null)
+            if(unrefLock != null)
             {
-                unrefLockAction();
+                unrefLock();
             }
         }
         else
         {
-            CompleteStateChange(unrefLockAction);
+            CompleteStateChange(unrefLock);
         }
-        unrefLockAction = null;
     }
 }

@@ -355,22 +355,23 @@ public class Video_Visualizer : UnitVisualizer, IHoverSlave
     private void CompleteUpdatePhase(bool noBlock)
     {
         phase = -1;
+        System.Action unrefLock = unrefLockAction;
+        unrefLockAction = null;
         
         enabled = false;        
         // The lock callback is called directly only if ProcessQueue already ran. If playback ends
         // before the start fade completes, the lock goes through CompleteStateChange.
         if(noBlock && noBlockActionComplete)
         {
-            if(unrefLockAction != null)
+            if(unrefLock != null)
             {
-                unrefLockAction();
+                unrefLock();
             }
         }
         else
         {
-            CompleteStateChange(unrefLockAction);
+            CompleteStateChange(unrefLock);
         }
-        unrefLockAction = null;
         
         // Released after the lock, matching the claim in ActivateVideoPlayback.
         CursorManager.Instance.ReleaseCursor(CursorManager.Priorities.Blocker);

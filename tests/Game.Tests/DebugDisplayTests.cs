@@ -135,6 +135,14 @@ public class DebugDisplayTests : World {
 		StandInDriver.TypeText("Anna");
 		Run(0.02f, 0.02f);
 		Assert.Equal("Anna", field.text);
+
+		// With the focus gone, a click on the text focuses the field again.
+		Run(0.02f, 0.02f);
+		GUIUtility.keyboardControl = 0;
+		Host.Click(InterfaceCamera.Instance.Cam.WorldToScreenPoint(mesh.collider.bounds.center));
+		StandInDriver.TypeText("Bo");
+		Run(0.02f, 0.02f);
+		Assert.Equal("Bo", field.text);
 		Assert.Empty(Exceptions);
 	}
 }

@@ -297,6 +297,8 @@ public class MenuTests : World {
 			Directory.CreateDirectory(promo);
 			File.WriteAllText(Path.Combine(promo, "alpha.txt"), "https://example.org/alpha\n");
 			File.WriteAllText(Path.Combine(promo, "beta.txt"), "https://example.org/beta");
+			Directory.CreateDirectory(Path.Combine(sa, "Menu"));
+			File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Data", "pic.png"), Path.Combine(sa, "Menu", "promo.png"));
 		});
 		Assert.True(RunUntil(() => Arrived("00_01_00"), 30f));
 		Run(0.5f);
@@ -316,6 +318,15 @@ public class MenuTests : World {
 		Run(0.5f);
 		Assert.True(titles[1].plane.localScale == Vector3.zero);
 		Assert.False(SettingsLocked);
+
+		// Leaving the menu destroys the promo picture's material with the others'.
+		Material picture = Menu.promoRenderer.sharedMaterial;
+		Assert.NotNull(picture.mainTexture);
+		Click("Play");
+		Run(0.5f);
+		Click("DifficultyOk");
+		Assert.True(RunUntil(() => Arrived("01_01_00"), 30f));
+		Assert.True(picture == null);
 		Assert.Empty(Exceptions);
 	}
 

@@ -5,7 +5,8 @@ using UnityEngine;
 /// The scenes of the scene and logic tests, built like the Host's and added to chapter 1 with
 /// their units: the hall 01_03_00 (a candle that fades in, a note hidden at first, a bell rung on
 /// arrival, a box opened by a clip, a fire lit by a particle effect, the cabinet closeup portal,
-/// the trapdoor to the attic, the way out, a painting, a clock, smoke and a backdrop), the
+/// the trapdoor to the attic, the way out, a painting, a clock, smoke, a backdrop and a shutter
+/// that falls and then shows down, two delayed changes in a row), the
 /// cabinet closeup 01_03_01 (a coin that closes it when taken, a lid to close it) and the attic
 /// 01_04_00 (a lever that shows the hall's note, a ladder back).
 /// </summary>
@@ -19,6 +20,7 @@ public static class SceneLogicScenes {
       <unit name=""fire""><state type=""regular"" name=""cold""/><state type=""regular"" name=""burning""/></unit>
       <unit name=""cabinet""><state type=""portal"" name=""01_03_01_closeup""/></unit>
       <unit name=""trapdoor""><state type=""portal"" name=""01_04_00""/></unit>
+      <unit name=""shutter""><state type=""regular"" name=""up""/><state type=""regular"" name=""falling""><auto_next_state type=""chained""/></state><state type=""regular"" name=""down""/></unit>
     </scene>
     <scene name=""01_03_01"">
       <unit name=""coin""><state type=""regular"" name=""there""/><state type=""internal"" name=""taken""/></unit>
@@ -117,6 +119,8 @@ public static class SceneLogicScenes {
 		sm.speed = new Vector2(0.1f, 0f);
 		sm.textureName = "_MainTex";
 		Prefabs.Add<Aspect_Compensator>(go, "backdrop", 0f, 0f, 2f);
+		GameObject shutter = Spot(go, "shutter", -0.3f, -0.2f, out box);
+		Prefabs.ShowHide(shutter, "shutter", Def(ShowHide_Visualizer.OpType.Show, box), Def(ShowHide_Visualizer.OpType.Hide, null, false, 1f), Def(ShowHide_Visualizer.OpType.Show, null, false, 1f));
 		Prefabs.Seal(gs);
 
 		// The closeup lies apart at x = 10, where its camera looks.

@@ -178,6 +178,10 @@ public class SceneLogicTests : World {
 		Click("box");
 		Assert.Equal("closed", Unit("box").CurrentState.name);
 		Assert.True(RunUntil(() => !HLMNodeBase.FindNode("GameScene").IsLocked, 1f));
+		// Two delayed changes of one unit in a row: the second's lock is released too.
+		Click("shutter");
+		Assert.Equal("down", Unit("shutter").CurrentState.name);
+		Assert.True(RunUntil(() => !HLMNodeBase.FindNode("GameScene").IsLocked, 2f));
 		Click("box");
 		Assert.Equal("open", Unit("box").CurrentState.name);
 		Assert.Empty(Exceptions);
