@@ -180,6 +180,7 @@ public class HintManager:
     private Dictionary<LogicalUnit, HashSet<string>> activatorSymbols;
 
     private Map gameMap;
+    private HashSet<HogScene> visited = new HashSet<HogScene>();
 
     /// <summary>
     /// The first candidate that can fire now, or that needs a symbol held by an activator with
@@ -231,11 +232,13 @@ public class HintManager:
     /// Depth-first search over this scene, then its forward scenes, then its back scene; noway is
     /// the scene just left, so a step never goes straight back. A limit n &gt;= 0 reaches n portal
     /// hops in priority mode: 2 covers the current scene, its neighbours and theirs. A limit of -1
-    /// means non-priority with no depth limit, since decrementing never reaches 0.
+    /// means non-priority with no depth limit, since decrementing never reaches 0; that pass visits
+    /// each scene once (visited), so a loop of portals ends it.
     /// </summary>
     private Hint SearchHint(HogScene scene, HogScene noway, int prioritySearchLimit)
     {
         Hint ret = null;
+        if (prioritySearchLimit < 0 && !visited.Add(scene)) return null;
         if (prioritySearchLimit > -1)
         {
             ret = TryHintForScene(scene, true);
@@ -282,6 +285,7 @@ public class HintManager:
         }
         if (ret == null)
         {
+            visited.Clear();
             ret = SearchHint(startScene, null, -1);
         }
 
@@ -393,7 +397,8 @@ public class HintManager:
 
     /// <summary>
     /// If the hint is in this scene, the target is marked. If this scene lies on the hint's back
-    /// chain, a portal to another scene on that chain is marked. Otherwise backScreenPos is marked.
+    /// chain, a portal to the next scene on that chain toward the hint is marked. Otherwise
+    /// backScreenPos is marked.
     /// When no matching portal is found, nothing is shown.
     /// </summary>
     public void GetHint(Vector3 backScreenPos)
@@ -442,13 +447,18 @@ public class HintManager:
         }
         else if (hint.scenes.Contains(gameMap.curScene))
         {
+            // The first scene back from the hint whose back is this scene is the next one toward it.
+            Node next = gameMap.GetNode(hint.scene);
+            while (next.back != gameMap.GetCurrentNode())
+                next = next.back;
             foreach (GameSceneRichComponent gsrc in Interface.Instance.currentScene.gameSceneComponents)
             {
                 if (gsrc is Portal_Activator)
                 {
                     if ((gsrc as Portal_Activator).scene != null)
                     {
-                        if (hint.scenes.Contains((gsrc as Portal_Activator).scene))
+                        if (hint.scenes.Contains((gsrc as Portal_Activator).scene)
+                            && next.scene.Equals((gsrc as Portal_Activator).scene))
                         {
                             Interface.Instance.EmitHintParticleEffect(GetHintScreenPos(gsrc.activeZoneCollider
                                 , hint.target.name));
@@ -509,12 +519,14 @@ public class HintManager:
         }
 
         /// <summary>
-        /// Removing a forward link leaves the old destination's back reference unchanged.
+        /// Removing a forward link leaves the old destination's back reference unchanged. A null
+        /// target changes nothing, as GenerateMap leaves such portals out.
         /// </summary>
         public void UpdateNode(HogScene target,
                                HogScene oldFwd = null, HogScene newFwd = null)
         {
             Node nd = GetNode(target);
+            if (nd == null) return;
             if (oldFwd != null)
             {
                 Node oldNd = GetNode(oldFwd);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -246,10 +247,34 @@ public class InterfaceTests : World {
 		Assert.Empty(Exceptions);
 	}
 
+	/// <summary>
+	/// Beside chapter 1: a hatch outside any scene that becomes a portal and then none, and the
+	/// vault 01_05_00 on a loop of portals (vault, cellar 01_06_00, crypt 01_07_00, vault), whose
+	/// portal to the cellar comes before its portal to the hall 01_01_00.
+	/// </summary>
+	const string HintUnits = @"
+    <unit name=""hatch""><state type=""internal"" name=""shut""/><state type=""portal"" name=""01_02_00""/><state type=""internal"" name=""gone""/></unit>
+    <scene name=""01_05_00"">
+      <unit name=""to_cellar""><state type=""portal"" name=""01_06_00""/></unit>
+      <unit name=""to_hall""><state type=""portal"" name=""01_01_00""/></unit>
+    </scene>
+    <scene name=""01_06_00""><unit name=""to_crypt""><state type=""portal"" name=""01_07_00""/></unit></scene>
+    <scene name=""01_07_00""><unit name=""to_vault""><state type=""portal"" name=""01_05_00""/></unit></scene>";
+
 	[Fact]
 	public void HintMarksTheNextUsefulHotspot() {
 		Boot();
+		Streaming(sa => {
+			string chapter = Path.Combine(sa, "Xml", "chapter1");
+			File.WriteAllText(chapter, File.ReadAllText(chapter).Replace("</units_collection>", HintUnits + "</units_collection>"));
+		});
+		GameScene vault = Prefabs.Scene("01_05_00");
+		Prefabs.Portal(vault.gameObject, "to_cellar", -0.3f, 0f, 0.1f, 0.1f, Prefabs.To("01_06_00"));
+		Prefabs.Portal(vault.gameObject, "to_hall", 0.3f, 0f, 0.1f, 0.1f, Prefabs.To("01_01_00"));
+		Prefabs.Seal(vault);
 		PlayFirstRun();
+		Assert.True(Activate("hatch"));
+		Assert.True(Activate("hatch"));
 		Assert.True(HintButton.Instance.PushEnabled);
 		Hover(0f, 0.47f);
 		Click("HintButton");
@@ -269,6 +294,16 @@ public class InterfaceTests : World {
 		Hover(0f, 0.47f);
 		Click("HintButton");
 		AssertHintAt("door_lock");
+
+		// With only the lamp left, the search from the vault goes round its loop once and on to
+		// the hall; the portal marked is the one toward the hall.
+		OpenDoor();
+		Hud.currentScene.GoTo(HogScene.Parse("01_05_00"));
+		Assert.True(RunUntil(() => Arrived("01_05_00"), 10f));
+		Run(HintButton.Instance.rechargeTime);
+		Hover(0f, 0.47f);
+		Click("HintButton");
+		AssertHintAt("to_hall");
 		Assert.Empty(Exceptions);
 	}
 
