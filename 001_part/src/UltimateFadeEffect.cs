@@ -45,7 +45,7 @@ public class UltimateFadeEffect : SceneFadeEffect
 		}
     }
 
-    void OnDisable()
+    void OnDestroy()
 	{
 		mode0PostEffect.DeInit();
 		mode0PostEffect = null;
