@@ -457,8 +457,7 @@ public class HintManager:
                 {
                     if ((gsrc as Portal_Activator).scene != null)
                     {
-                        if (hint.scenes.Contains((gsrc as Portal_Activator).scene)
-                            && next.scene.Equals((gsrc as Portal_Activator).scene))
+                        if (next.scene.Equals((gsrc as Portal_Activator).scene))
                         {
                             Interface.Instance.EmitHintParticleEffect(GetHintScreenPos(gsrc.activeZoneCollider
                                 , hint.target.name));
