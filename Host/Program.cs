@@ -29,20 +29,20 @@ public static class Host {
 		return 0;
 	}
 
-	/// <summary> The folder that holds 001_part, above the executable or the working directory. </summary>
+	/// <summary> The folder that holds Assets, above the executable or the working directory. </summary>
 	public static string FindRoot() {
 		foreach(string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() }) {
 			for(DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
-				if(Directory.Exists(Path.Combine(d.FullName, "001_part", "StreamingAssets")))
+				if(Directory.Exists(Path.Combine(d.FullName, "Assets", "StreamingAssets")))
 					return d.FullName;
 			}
 		}
-		throw new DirectoryNotFoundException("001_part not found above " + AppContext.BaseDirectory);
+		throw new DirectoryNotFoundException("Assets not found above " + AppContext.BaseDirectory);
 	}
 
 	/// <summary> Paths, screen, prefabs, and the first scene's object: GameConfig does the rest. </summary>
 	public static void Start(string root, string persistentPath) {
-		string data = Path.Combine(root, "001_part");
+		string data = Path.Combine(root, "Assets");
 		StandInDriver.SetPaths(data, Path.Combine(data, "StreamingAssets"), persistentPath);
 		StandInDriver.AddResourcesRoot(Path.Combine(data, "Resources"));
 		StandInDriver.SetScreen(1024, 768, true);

@@ -387,7 +387,7 @@ public class SceneLogicTests : World {
 		Dictionary<LogicalUnit, int> standalone = new Dictionary<LogicalUnit, int>();
 		Dictionary<LogicalUnit, int> chained = new Dictionary<LogicalUnit, int>();
 		string iface = null, inventory = null, trigger = null;
-		string xsd = File.ReadAllText(Path.Combine(Host.FindRoot(), "001_part", "StreamingAssets", "Xml", "chapter.xsd"));
+		string xsd = File.ReadAllText(Path.Combine(Host.FindRoot(), "Assets", "StreamingAssets", "Xml", "chapter.xsd"));
 		Assert.True(GameDataManager.LoadChapter("<root><units_collection><unit name=\"Chest\" counter=\"2\">"
 			+ "<state type=\"regular\" name=\"shut\" on_counter=\"2\"><context_message id=\"1_1\"/></state>"
 			+ "<state type=\"regular\" name=\"ajar\"><auto_this_state type=\"standalone\"/></state>"

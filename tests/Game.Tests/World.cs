@@ -90,7 +90,7 @@ public abstract class World : IDisposable {
 	/// copy's path), that the game reads from now on.
 	/// </summary>
 	public void Streaming(Action<string> edit) {
-		string from = Path.Combine(Host.FindRoot(), "001_part", "StreamingAssets"), sa = Path.Combine(ConfigHome, "StreamingAssets");
+		string from = Path.Combine(Host.FindRoot(), "Assets", "StreamingAssets"), sa = Path.Combine(ConfigHome, "StreamingAssets");
 		foreach(string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories)) {
 			string to = Path.Combine(sa, Path.GetRelativePath(from, f));
 			Directory.CreateDirectory(Path.GetDirectoryName(to));
