@@ -18,7 +18,4 @@ public partial class TimedObjectDestructor : MonoBehaviour {
         if (detachChildren) transform.DetachChildren();
         UnityEngine.Object.DestroyObject(gameObject);
     }
-
-    public virtual void Main() {
-    }
 }

@@ -20,7 +20,4 @@ public partial class temp_anim_blend : MonoBehaviour {
         animation.Play("governor_idle");
         animation.Play("01_ghost_02_05");
     }
-
-    public virtual void Main() {
-    }
 }

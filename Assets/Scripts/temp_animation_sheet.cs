@@ -29,7 +29,4 @@ public partial class temp_animation_sheet : MonoBehaviour {
         renderer.material.SetTextureOffset("_MainTex", offset);
         renderer.material.SetTextureScale("_MainTex", size);
     }
-
-    public virtual void Main() {
-    }
 }
