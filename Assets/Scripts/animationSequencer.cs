@@ -8,9 +8,6 @@ public partial class animationSequencer : MonoBehaviour {
     public AnimationClip globalWalk;
     public Transform localCharacter;
 
-    public animationSequencer() {
-    }
-
     public virtual void Start() {
         animation.AddClip(idle, idle.name);
         animation.AddClip(walk, walk.name);

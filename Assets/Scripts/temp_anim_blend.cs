@@ -5,9 +5,6 @@ using UnityEngine;
 public partial class temp_anim_blend : MonoBehaviour {
     public Transform head;
 
-    public temp_anim_blend() {
-    }
-
     public virtual void Start() {
         // Only the head transform and its children take this clip, so the ghost motion blends over
         // the idle body without replacing it.
