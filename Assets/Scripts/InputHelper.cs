@@ -391,7 +391,7 @@ public class InputHelper
         {
             if ((object)t.collider != null)
                 continue;
-            bool open = (!locked || (ForceEnableInterfaceInput && (object)t.slave == fallback)) &&
+            bool open = (!locked || (ForceEnableInterfaceInput && t.slave == fallback)) &&
                         !Blocked(t.slave.GetHoverLockNodes());
             if (open)
             {

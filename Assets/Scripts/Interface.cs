@@ -528,8 +528,8 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
         float step = (rightSlotGlPos - zeroSlotGlPos).magnitude / (nOfSlots - 1);
         float phi = Mathf.Atan2(rightSlotGlPos.y - zeroSlotGlPos.y,
                                 rightSlotGlPos.x - zeroSlotGlPos.x);
-        sinAxL = (float)Mathf.Sin(phi) * step;
-        cosAxL = (float)Mathf.Cos(phi) * step;
+        sinAxL = Mathf.Sin(phi) * step;
+        cosAxL = Mathf.Cos(phi) * step;
 
         // leftSlotMark is parented to the panel after being read, so GetCurrentSlotPos follows the
         // panel while it tweens.

@@ -29,7 +29,7 @@ public class MenuButton : MonoBehaviour {
   
   HOTween.To(glow.renderer.material, 0.3f,
    glowTweenParams
-    .NewProp("color", new PlugColor(new Color32((byte)22, (byte)124, (byte)144, (byte)105)))
+    .NewProp("color", new PlugColor(new Color32(22, 124, 144, 105)))
   );
 
   if (onEnter != null) onEnter();
@@ -38,7 +38,7 @@ public class MenuButton : MonoBehaviour {
  private void OnMouseExit() {
   HOTween.To(glow.renderer.material, 0.3f,
    glowTweenParams
-    .NewProp("color", new PlugColor(new Color32((byte)22, (byte)124, (byte)144, (byte)0)))
+    .NewProp("color", new PlugColor(new Color32(22, 124, 144, 0)))
   );
 
   if (onExit != null) onExit();
