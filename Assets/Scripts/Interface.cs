@@ -956,7 +956,7 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
     {
         if (newState != curState)
         {
-            bool firstChance = true;
+            bool useLock = true;
             // Each state change takes a camera reference under both panel tween IDs. The
             // tween-complete callbacks release it only when the panel ended in a state where it is
             // not shown.
@@ -976,12 +976,11 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
                     // An already hidden interface needs no further work.
                     if (curState == State.Hidden) break;
                     SyncGui_SetBottomButtonsState(false, false);
-                    // firstChance becomes the lock flag for the panel tweens. Only the plain
-                    // Hidden request locks interfaceLock.
-                    firstChance = (newState == State.Hidden);
+                    // Only the plain Hidden request locks interfaceLock.
+                    useLock = (newState == State.Hidden);
                     newState = State.Hidden;
-                    SyncGui_SetInventoryPanelState(false, firstChance);
-                    SyncGui_SetISpyPanelState(false, firstChance);
+                    SyncGui_SetInventoryPanelState(false, useLock);
+                    SyncGui_SetISpyPanelState(false, useLock);
                     autoHideTimeLeft = -2000.0f;
                     break;
                 case State.Lite:
@@ -994,10 +993,10 @@ public class Interface : ManagerBase, IHLMEventsReceiver, IHoverSlave, IInputSla
                 case State.RegularNoLock:
                     if (curState == State.Regular) break;
                     SyncGui_SetBottomButtonsState(true, false);
-                    firstChance = (newState == State.Regular);
+                    useLock = (newState == State.Regular);
                     newState = State.Regular;
-                    SyncGui_SetInventoryPanelState(true, firstChance);
-                    SyncGui_SetISpyPanelState(false, firstChance);
+                    SyncGui_SetInventoryPanelState(true, useLock);
+                    SyncGui_SetISpyPanelState(false, useLock);
                     // Regular is the only bottom state that starts the auto-hide countdown. Every
                     // other state parks the timer at -2000.
                     autoHideTimeLeft = GameConfig.Instance.interfaceAutoHideDelay;
