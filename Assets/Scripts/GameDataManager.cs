@@ -562,15 +562,15 @@ public static class GameDataManager {
                // the last state points to itself: with three states this gives 0→1, 1→2, 2→2. A
                // number past the end is clamped to the last state and fails the load.
                for( int i = 0; i < nextStates.Count; i++ ) {
-                  int num;
-                  if( int.TryParse( nextStates[i], out num ) ) { //next is id
-                     if( num < 0 ) {
+                  int stateNum;
+                  if( int.TryParse( nextStates[i], out stateNum ) ) { //next is id
+                     if( stateNum < 0 ) {
                         unit.states[i].nextStateNum = ( i < nextStates.Count - 1 ) ? i + 1 : i;
-                     } else if( num >= nextStates.Count ) {
+                     } else if( stateNum >= nextStates.Count ) {
                         unit.states[i].nextStateNum = nextStates.Count - 1;
                         isSuccess = false;
                      } else {
-                        unit.states[i].nextStateNum = num;
+                        unit.states[i].nextStateNum = stateNum;
                      }
                   } else { // next is name
                      // A non-numeric value is matched against the lowercased state names, and the
@@ -709,16 +709,16 @@ public static class GameDataManager {
                         unit.currentStateNum = 0;
                      } else {
                         defStateVal = defStateVal.ToLower();
-                        int num;
-                        if( int.TryParse( defStateVal, out num ) ) { //state is id
+                        int stateNum;
+                        if( int.TryParse( defStateVal, out stateNum ) ) { //state is id
                            // A numeric default_state is an index, and a non-numeric one is a state
                            // name. Either way, an unresolved value starts the unit at state 0 and
                            // fails the load.
-                           if( num < 0 || num >= unit.states.Length ) {
+                           if( stateNum < 0 || stateNum >= unit.states.Length ) {
                               isSuccess = false;
                               unit.currentStateNum = 0;
                            } else {
-                              unit.currentStateNum = num;
+                              unit.currentStateNum = stateNum;
                            } 
                         } else { // state is name
                            bool found = false;

@@ -121,9 +121,9 @@ public class LogicalUnitProcessor {
 		LogicalUnit unit;
 		if(dot > 0 && units.TryGetValue(sym.Substring(0, dot), out unit)) {
 			string state = sym.Substring(dot + 1);
-			int num;
-			if(int.TryParse(state, out num))
-				return unit.currentStateNum == num;
+			int stateNum;
+			if(int.TryParse(state, out stateNum))
+				return unit.currentStateNum == stateNum;
 			return unit.CurrentState.name == state;
 		}
 		foreach(LogicalUnit u in units.Values) {
