@@ -1246,7 +1246,7 @@ public static class GameDataManager {
    }
 
 
-   public static SaveGame LoadSave( KeyValuePair<string, Guid> profile, int num ) {
+   public static SaveGame LoadSave( KeyValuePair<string, Guid> profile, int slot ) {
       // The argument is already a string, so the X specifier has no effect. The prefix is the
       // Guid's default hyphenated text plus "_", and save n lives in "<guid>_n".
       string salt = "{0:X}_";
@@ -1257,7 +1257,7 @@ public static class GameDataManager {
          return null;
       }
       // The leading "*" lets any prefix match, and the first match is read.
-      FileInfo[] files = saveLocation.GetFiles( "*" + hashedProfile + num.ToString() );
+      FileInfo[] files = saveLocation.GetFiles( "*" + hashedProfile + slot.ToString() );
       if( files == null || files.Length < 1 ) {
          return null;
       }
