@@ -77,15 +77,15 @@ public static class GameDataGlobals
     /// <summary> Returns index associated with the resolution. </summary>
     public static int GetResolutionIndex(int targetHeight)
     {
-        int suffix = 0;
+        int index = 0;
         for (int i = 0; i < pictureHeight.Length; i++)
         {
             // Same matching rule as GetResolutionPrefix; keep the two loops in step so this index
             // always names the suffix returned there.
             if (targetHeight <= pictureHeight[i] || pictureHeight[i] == 0) // a zero threshold matches any height
-                suffix = i;
+                index = i;
         }
-        return suffix;
+        return index;
     }
 
     /// <summary> Root resources directories. </summary>
