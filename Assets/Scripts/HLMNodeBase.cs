@@ -81,9 +81,7 @@ public abstract class HLMNodeBase : MonoBehaviour
         if (rootNode == null)
             return null;
 
-        HLMNodeBase result = FindNode(id.ToUpper(), rootNode);
-
-        return result;
+        return FindNode(id.ToUpper(), rootNode);
     }
 
     /// <summary>
