@@ -20,8 +20,8 @@ public class ConfigParams
 	public static ConfigParams NewConfigParams()
 	{
 		var ret = new ConfigParams();
-		ret.profiles = new KeyValuePair<string, Guid>[5];
-		for(int i = 0; i < 5; i++) ret.profiles[i] = new KeyValuePair<string, Guid>(null, Guid.Empty);
+		ret.profiles = new KeyValuePair<string, Guid>[GameDataGlobals.profilesCount];
+		for(int i = 0; i < GameDataGlobals.profilesCount; i++) ret.profiles[i] = new KeyValuePair<string, Guid>(null, Guid.Empty);
 		ret.profiles[0] = new KeyValuePair<string, Guid>("Player 1", HelperFuncs.GenerateGuid());
 		ret.currentProfile = 0;
 		ret.firstTime = true;
