@@ -135,7 +135,7 @@ public class GameScene: MonoBehaviour, ICloseupEventsReceiver, ILogicalChangeRec
         ISceneActivationEventsReceiver[] inorder = new ISceneActivationEventsReceiver[eventsReceivers.Count];
         eventsReceivers.CopyTo(inorder);
 
-        for (int i = 0; i < (int)inorder.Length; ++i) {
+        for (int i = 0; i < inorder.Length; ++i) {
             inorder[i].OnSceneActivated(isOffscreen);
         }
     }
@@ -148,7 +148,7 @@ public class GameScene: MonoBehaviour, ICloseupEventsReceiver, ILogicalChangeRec
         ISceneActivationEventsReceiver[] inorder = new ISceneActivationEventsReceiver[eventsReceivers.Count];
         eventsReceivers.CopyTo(inorder);
 
-        for (int i = 0; i < (int)inorder.Length; ++i) {
+        for (int i = 0; i < inorder.Length; ++i) {
             inorder[i].OnSceneDeactivated(offscreen);
         }
     }
