@@ -195,11 +195,11 @@ public class HintManager:
         foreach (LogicalUnit lu in nd.candidates)
         {
             string activatorSymbol;
-            bool conditionString = LogicalUnitProcessor.Instance.CheckActivation(lu.name, null, -1, out activatorSymbol);
-            if (onlyWithActivators && conditionString && lu.NextState.stateType != LogicalUnit.StateType.Inventory
+            bool canActivate = LogicalUnitProcessor.Instance.CheckActivation(lu.name, null, -1, out activatorSymbol);
+            if (onlyWithActivators && canActivate && lu.NextState.stateType != LogicalUnit.StateType.Inventory
                 && !lu.NextState.stateHintHighPrio)
                 continue;
-            if (conditionString)
+            if (canActivate)
             {
                 hint = new Hint();
                 hint.target = lu;
