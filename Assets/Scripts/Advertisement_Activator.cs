@@ -29,13 +29,13 @@ public class Advertisement_Activator : GameSceneRichComponent, ISceneActivationE
 	{
 		// Cursor slot 2 is claimed on hover in and released on hover out; the two must stay
 		// paired.
-		CursorManager.Instance.ClaimCursor(2, cursorType);
+		CursorManager.Instance.ClaimCursor(CursorManager.Priority.SceneElem, cursorType);
 		return true;
 	}
 
 	public override void OnHoverOut(GameObject obj, Vector3 mousePosition, InputHelper.InputPhase phase)
 	{
-		CursorManager.Instance.ReleaseCursor(2);
+		CursorManager.Instance.ReleaseCursor(CursorManager.Priority.SceneElem);
 	}
 
 	//==============================================================================

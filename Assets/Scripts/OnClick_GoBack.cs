@@ -21,12 +21,12 @@ public class OnClick_GoBack : GameSceneRichComponent
 	//==============================================================================
 	public override bool OnHoverIn(GameObject obj, Vector3 mousePosition, InputHelper.InputPhase phase)
 	{
-		CursorManager.Instance.ClaimCursor(2, cursorType);
+		CursorManager.Instance.ClaimCursor(CursorManager.Priority.SceneElem, cursorType);
 		return true;
 	}
 
 	public override void OnHoverOut(GameObject obj, Vector3 mousePosition, InputHelper.InputPhase phase)
 	{
-		CursorManager.Instance.ReleaseCursor(2);
+		CursorManager.Instance.ReleaseCursor(CursorManager.Priority.SceneElem);
 	}
 }
