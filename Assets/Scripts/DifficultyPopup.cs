@@ -105,24 +105,24 @@ public class DifficultyPopup : ServicePopupBase
 	{		
 		if (clickedTransform == casual.transform)
 		{
-			AudioManager.InvokePlay(SoundID.Create(0, 5), null);
+			AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
 			casual.Checked = true;
 			advanced.Checked = false;
 		} else if (clickedTransform == advanced.transform)
 		{
-			AudioManager.InvokePlay(SoundID.Create(0, 5), null);
+			AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
 			casual.Checked = false;
 			advanced.Checked = true;
 		} else if (clickedTransform == backText.transform)
 		{
-			AudioManager.InvokePlay(SoundID.Create(0, 5), null);
+			AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
             // The callback runs before Hide.
             callback(0);
 			Hide();
         }
 		else if (clickedTransform == okText.transform)
 		{
-			AudioManager.InvokePlay(SoundID.Create(0, 5), null);
+			AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
 			// Show and the clicks above keep exactly one box checked, so OK reports 1 or 2.
 			if (casual.Checked)
 			{

@@ -93,7 +93,7 @@ public class MainMenu : GameSceneBaseComponent, ISceneActivationEventsReceiver
 
 	void OnPlay()
 	{
-		DynamicManager<AudioManager>.Instance.Play(SoundID.Create(0, 5));
+		DynamicManager<AudioManager>.Instance.Play(SoundID.Create(SoundType.MENU_CLICK));
 
 		// MenuState 0 means no save was found, so the first play asks for a difficulty before
 		// continuing.
@@ -120,34 +120,34 @@ public class MainMenu : GameSceneBaseComponent, ISceneActivationEventsReceiver
 
 	void OnNewGame()
 	{
-		DynamicManager<AudioManager>.Instance.Play(SoundID.Create(0, 5));
+		DynamicManager<AudioManager>.Instance.Play(SoundID.Create(SoundType.MENU_CLICK));
 		ServicePopups.Instance.ShowSimplePopup(0, 40, SimplePopupType.YESNO, NewGameQuestionResult);
 	}
 
 	void OnOptions()
 	{
-		DynamicManager<AudioManager>.Instance.Play(SoundID.Create(0, 5));
+		DynamicManager<AudioManager>.Instance.Play(SoundID.Create(SoundType.MENU_CLICK));
 
 		ServicePopups.Instance.ShowSettingsPopup(false);
 	}
 
 	void OnQuit()
 	{
-		AudioManager.InvokePlay(SoundID.Create(0, 5));
+		AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK));
 
 		ServicePopups.Instance.ShowSimplePopup(0, 43, SimplePopupType.YESNO, QuitQuestionResult);
 	}
 
 	void OnManageProfiles()
 	{
-		AudioManager.InvokePlay(SoundID.Create(0, 5));
+		AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK));
 
 		ServicePopups.Instance.ShowProfilesPopup(OnProfilesClose);
 	}
 
 	void OnManagePromo()
 	{
-		AudioManager.InvokePlay(SoundID.Create(0, 5));
+		AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK));
 
 		ServicePopups.Instance.ShowPromoPopup();
 	}

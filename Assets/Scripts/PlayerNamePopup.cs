@@ -81,7 +81,7 @@ public class PlayerNamePopup : ServicePopupBase
 
 	void CloseWithResult(string result)
 	{
-		AudioManager.InvokePlay(SoundID.Create(0, 5), null);
+		AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
 		callback(result);
 		Hide();
 	}

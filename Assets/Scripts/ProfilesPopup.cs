@@ -191,11 +191,11 @@ public class ProfilesPopup : ServicePopupBase
 	{		
 		if (clickedTransform == selectText.transform || clickedTransform == okText.transform)
 		{
-			AudioManager.InvokePlay(SoundID.Create(0,5), null);
+			AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
 			SaveAndHide();
 		} else if (clickedTransform == renameText.transform)
 		{
-			AudioManager.InvokePlay(SoundID.Create(0, 5), null);
+			AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
 			
 			// Renaming starts from the name currently displayed in the slot.
 			string profileName = profileSlotsTexts[currentProfileIndex].text;
@@ -203,7 +203,7 @@ public class ProfilesPopup : ServicePopupBase
 		}
 		else if (clickedTransform == newText.transform)
 		{
-			AudioManager.InvokePlay(SoundID.Create(0, 5), null);
+			AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
 
 			// The default name is the free slot index plus one; index 2 gives "Player 3".
 			int freeIndex = GameConfig.Instance.FindFreeProfileSlot() + 1;
@@ -213,13 +213,13 @@ public class ProfilesPopup : ServicePopupBase
 			// When deletion is not allowed, the click plays no sound and does nothing.
 			if (GameConfig.Instance.CanDeleteProfile(currentProfileIndex))
 			{
-				AudioManager.InvokePlay(SoundID.Create(0, 5), null);
+				AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
 				ServicePopups.Instance.ShowSimplePopup(0, 69, SimplePopupType.YESNO, OnDeleteAnswer);
 			}
 		}
 		else //profile clicked
 		{
-			AudioManager.InvokePlay(SoundID.Create(0, 5), null);
+			AudioManager.InvokePlay(SoundID.Create(SoundType.MENU_CLICK), null);
 			// Clicks matching no slot still play the sound but change nothing.
 			int clickedProfile = -1;
 			for (int i = 0; i < profileSlotsTexts.Length; i++)
