@@ -41,7 +41,7 @@ public class AngelsGame : MiniGameBase, IInputSlave {
 		moveTweenParams.AutoKill(true);
 	}
 	public override bool PuzzleInit(int state) {
-		saveData = (SaveData)saveDataManager.LoadData();
+		saveData = saveDataManager.LoadData();
 		if (saveData != null) {
 			// -1 marks an empty cell.
 			for (var i = 0; i < saveData.cellsItemsIndexes.Length; i++) {

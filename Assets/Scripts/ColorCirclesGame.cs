@@ -58,7 +58,7 @@ public class ColorCirclesGame : MiniGameBase, IInputSlave {
 			var ciircle = circles[i];
 			int ciircleChildren = ciircle.transform.childCount;
 			for (var c = 0; c < ciircleChildren; c++) {
-				var childTr = (Transform)ciircle.transform.GetChild(c);
+				var childTr = ciircle.transform.GetChild(c);
 				var diamond = new ColorCirclesDiamond();
 				diamond.color = ciircle.color;
 				diamond.parentCircle = ciircle;
@@ -97,7 +97,7 @@ public class ColorCirclesGame : MiniGameBase, IInputSlave {
 	/// order and diamonds order.
 	/// </summary>
 	public override bool PuzzleInit(int state) {
-		saveData = (SaveData)saveDataManager.LoadData();
+		saveData = saveDataManager.LoadData();
 		if (saveData != null) {
 			for (var i = 0; i < circles.Length; i++) {
 				circles[i].transform.rotation = saveData.rotations[i];
@@ -237,7 +237,7 @@ public class ColorCirclesGame : MiniGameBase, IInputSlave {
 	private void CheckPuzzleSolved(TweenEvent e) {
 		master.gameSceneLock.IsLocked = false;
 		// parms[0] is the transform passed to OnComplete when the turn started.
-		var t = ((object[])e.parms)[0] as Transform;
+		var t = e.parms[0] as Transform;
 		if (t != null) {
 			t.Translate(0, 0, -0.2f);
 		}

@@ -41,7 +41,7 @@ public class ColorsRowsGame : MiniGameBase, IInputSlave {
 		}
 	}
 	public override bool PuzzleInit(int state) {
-		saveData = (SaveData)saveDataManager.LoadData();
+		saveData = saveDataManager.LoadData();
 		if (saveData != null) {
 			for (var i = 0; i < saveData.cellsItemsIndexes.Length; i++) {
 				// Assigning the item through the setter also moves its transform to the cell.

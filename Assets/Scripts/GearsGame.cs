@@ -199,7 +199,7 @@ public class GearsGame : MiniGameBase, IInputSlave {
 
 	void SetZeroZ( TweenEvent e ) {
 		// The gear arrives as the first parameter given to OnComplete.
-		Gear gear = ( ( object[] ) e.parms )[ 0 ] as Gear;
+		Gear gear = e.parms[ 0 ] as Gear;
 		if( gear != null ) {
 			gear.CachedTransform.SetLocalPositionZ( 0.0f );
 		}

@@ -49,7 +49,7 @@ public class MazeGame : MiniGameBase, IInputSlave
     {
         base.Awake();
 
-        saveDataManager = CustomDataManager<SaveData>.Create(unitName, master) as CustomDataManager<SaveData>;
+        saveDataManager = CustomDataManager<SaveData>.Create(unitName, master);
 
         cachedTransform = transform;
 
@@ -197,7 +197,7 @@ public class MazeGame : MiniGameBase, IInputSlave
     {
         master.gameSceneLock.IsLocked = false;
 
-        object[] parms = e.parms as object[];
+        object[] parms = e.parms;
         Transform t = parms[0] as Transform;
 
         if (t != null)

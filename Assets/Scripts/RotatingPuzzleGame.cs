@@ -293,7 +293,7 @@ public class RotatingPuzzleGame : MiniGameBase, IInputSlave
     {
         master.gameSceneLock.IsLocked = false;
 
-        ((Transform)((object[])pCallbackData.parms)[0]).parent = centerContainer;
+        ((Transform)pCallbackData.parms[0]).parent = centerContainer;
         CheckPuzzleSolved();
     }
 
