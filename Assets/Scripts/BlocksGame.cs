@@ -222,10 +222,10 @@ public class BlocksGame : MiniGameBase, IInputSlave
 		{
 			Vector3 vector3 = lastPickedBlock.CachedTransform.position;
 			Vector3 position = vector3;
-			// Snap to the 0.12 grid, written as a literal that must match GRID_STEP. Example: x =
+			// Snap to the GRID_STEP grid. Example: x =
 			// 0.29 gives 0.29 / 0.12 ≈ 2.42, which rounds to 2, so x becomes 0.24.
-			position.x = Mathf.Round(position.x / 0.12f) * 0.12f;
-			position.y = Mathf.Round(position.y / 0.12f) * 0.12f;
+			position.x = Mathf.Round(position.x / GRID_STEP) * GRID_STEP;
+			position.y = Mathf.Round(position.y / GRID_STEP) * GRID_STEP;
 			bool flag = false;
 			bool flag2 = false;
 			// The block is moved to the snapped spot only so its collider bounds can be tested
