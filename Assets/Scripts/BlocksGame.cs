@@ -196,10 +196,10 @@ public class BlocksGame : MiniGameBase, IInputSlave
 			RaycastHit hitInfo;
 			if (Physics.Raycast(ray, out hitInfo, float.PositiveInfinity, LAYER_MASK))
 			{
-				Transform transform = hitInfo.transform;
-				if (transform != null && transform != gameField && transform.IsChildOf(cachedTransform))
+				Transform hitTransform = hitInfo.transform;
+				if (hitTransform != null && hitTransform != gameField && hitTransform.IsChildOf(cachedTransform))
 				{
-					lastPickedBlock = getBlockByCollider(transform.collider as BoxCollider);
+					lastPickedBlock = getBlockByCollider(hitTransform.collider as BoxCollider);
 					if (lastPickedBlock != null)
 					{
 						AudioManager.InvokePlay(actionSound, null);
@@ -209,25 +209,24 @@ public class BlocksGame : MiniGameBase, IInputSlave
 						lastPickedBlock.CachedTransform.position = new Vector3(originalContainerPosition.x, originalContainerPosition.y, 0.01f);
 						// scaleTweenParams is shared, so its ease is set again on each use.
 						Holoville.HOTween.HOTween.To(lastPickedBlock.CachedTransform, 0.1f, scaleTweenParams.Ease(Holoville.HOTween.EaseType.EaseInCubic).NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f))));
-						Vector3 vector = mousePosition;
-						Vector3 vector2 = lastPickedBlock.CachedTransform.position - master.cam.ScreenToWorldPoint(vector);
+						Vector3 offset = lastPickedBlock.CachedTransform.position - master.cam.ScreenToWorldPoint(mousePosition);
 						// The negated offset keeps the point first grabbed under the cursor during
 						// the drag.
-						return InputHelper.ActionInfo.Construct(InputHelper.ActionType.Drag, lastPickedBlock.gameObject, true, 0f - vector2.x, 0f - vector2.y, 0f);
+						return InputHelper.ActionInfo.Construct(InputHelper.ActionType.Drag, lastPickedBlock.gameObject, true, 0f - offset.x, 0f - offset.y, 0f);
 					}
 				}
 			}
 		}
 		else if (lastPickedBlock != null && obj == lastPickedBlock.gameObject)
 		{
-			Vector3 vector3 = lastPickedBlock.CachedTransform.position;
-			Vector3 position = vector3;
+			Vector3 dropPosition = lastPickedBlock.CachedTransform.position;
+			Vector3 position = dropPosition;
 			// Snap to the GRID_STEP grid. Example: x =
 			// 0.29 gives 0.29 / 0.12 ≈ 2.42, which rounds to 2, so x becomes 0.24.
 			position.x = Mathf.Round(position.x / GRID_STEP) * GRID_STEP;
 			position.y = Mathf.Round(position.y / GRID_STEP) * GRID_STEP;
-			bool flag = false;
-			bool flag2 = false;
+			bool dropAccepted = false;
+			bool snappedInField = false;
 			// The block is moved to the snapped spot only so its collider bounds can be tested
 			// there. Every branch below puts it back at the drop position before any tween starts.
 			lastPickedBlock.CachedTransform.position = position;
@@ -235,32 +234,32 @@ public class BlocksGame : MiniGameBase, IInputSlave
 			{
 				if (!boundsIntersects(lastPickedBlock.colliders, allBlocksColliders))
 				{
-					flag = true;
-					flag2 = true;
-					lastPickedBlock.CachedTransform.position = vector3;
+					dropAccepted = true;
+					snappedInField = true;
+					lastPickedBlock.CachedTransform.position = dropPosition;
 					// The snap tween starts from the drop position. Its OnComplete, onAlignedDrop,
 					// still needs lastPickedBlock, so this branch leaves it set.
 					Holoville.HOTween.HOTween.To(lastPickedBlock.CachedTransform, snapToGridDuration, snapToGridTweenParams.NewProp("position", new Holoville.HOTween.Plugins.Core.PlugVector3(position)));
 				}
 				else
 				{
-					lastPickedBlock.CachedTransform.position = vector3;
+					lastPickedBlock.CachedTransform.position = dropPosition;
 				}
 			}
 			else
 			{
-				lastPickedBlock.CachedTransform.position = vector3;
+				lastPickedBlock.CachedTransform.position = dropPosition;
 				// Test at the shrunken 0.75 scale, because that is the size a block keeps outside
 				// the field. Scale goes back to 1 right after so the shrink can be tweened.
 				lastPickedBlock.CachedTransform.localScale = new Vector3(0.75f, 0.75f, 1f);
 				if (fitsInScreen(lastPickedBlock.colliders) && !boundsIntersects(cachedGameFieldCollider.bounds, lastPickedBlock.colliders) && !boundsIntersects(lastPickedBlock.colliders, allBlocksColliders))
 				{
-					flag = true;
+					dropAccepted = true;
 				}
 				lastPickedBlock.CachedTransform.localScale = new Vector3(1f, 1f, 1f);
 			}
 			// The drop was rejected, so the block tweens back to where it was picked up, at z 0.
-			if (!flag)
+			if (!dropAccepted)
 			{
 				blockMoveTweenParams.NewProp("position", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(originalContainerPosition.x, originalContainerPosition.y, 0f)));
 				// The block is moved to its pick-up spot only to test whether that spot lies
@@ -274,19 +273,19 @@ public class BlocksGame : MiniGameBase, IInputSlave
 				}
 				// Restore the drop position so the return tween starts from where the block was
 				// released.
-				lastPickedBlock.CachedTransform.position = vector3;
+				lastPickedBlock.CachedTransform.position = dropPosition;
 				Holoville.HOTween.HOTween.To(lastPickedBlock.CachedTransform, 0.2f, blockMoveTweenParams);
 				lastPickedBlock = null;
 				AudioManager.InvokePlay(actionSound, null);
 			}
-			else if (!flag2)
+			else if (!snappedInField)
 			{
-				lastPickedBlock.CachedTransform.position = vector3;
+				lastPickedBlock.CachedTransform.position = dropPosition;
 				lastPickedBlock.CachedTransform.position = new Vector3(lastPickedBlock.CachedTransform.position.x, lastPickedBlock.CachedTransform.position.y, 0f);
 				Holoville.HOTween.HOTween.To(lastPickedBlock.CachedTransform, 0.1f, scaleTweenParams.Ease(Holoville.HOTween.EaseType.EaseOutCubic).NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(0.75f, 0.75f, 1f))));
 				lastPickedBlock = null;
 			}
-			if (flag)
+			if (dropAccepted)
 			{
 				AudioManager.InvokePlay(actionSound, null);
 			}
@@ -393,11 +392,11 @@ public class BlocksGame : MiniGameBase, IInputSlave
 		bool result = false;
 		for (int i = 0; i < containers.Length; i++)
 		{
-			Bounds bounds = containers[i].bounds;
+			Bounds containerBounds = containers[i].bounds;
 			for (int j = 0; j < contents.Length; j++)
 			{
-				Bounds bounds2 = contents[j].bounds;
-				if (containers[i] != contents[j] && bounds.Intersects(bounds2))
+				Bounds contentBounds = contents[j].bounds;
+				if (containers[i] != contents[j] && containerBounds.Intersects(contentBounds))
 				{
 					result = true;
 					break;
@@ -466,20 +465,20 @@ public class BlocksGame : MiniGameBase, IInputSlave
 		Holoville.HOTween.HOTween.Kill(blockRed.transform);
 		Holoville.HOTween.HOTween.Kill(blockViolet.transform);
 		Holoville.HOTween.HOTween.Kill(blockYellow.transform);
-		Holoville.HOTween.Sequence obj = new Holoville.HOTween.Sequence(new Holoville.HOTween.SequenceParms().OnComplete(AfterPuzzleSkipped).AutoKill(true));
+		Holoville.HOTween.Sequence sequence = new Holoville.HOTween.Sequence(new Holoville.HOTween.SequenceParms().OnComplete(AfterPuzzleSkipped).AutoKill(true));
 		Holoville.HOTween.TweenParms tweenParms = new Holoville.HOTween.TweenParms();
 		tweenParms.AutoKill(true);
 		tweenParms.Ease(Holoville.HOTween.EaseType.EaseOutCubic);
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockBlue.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockBlue.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(-0.04403947f, 0.09078977f, 0.8f)))));
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockGreen.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockGreen.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(0.07596053f, 0.09078977f, 0.6f)))));
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockRed.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockRed.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(-0.1640395f, -0.02921024f, 0.5f)))));
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockViolet.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockViolet.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(0.07596053f, -0.1492102f, 0.4f)))));
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockYellow.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
-		obj.Insert(0f, Holoville.HOTween.HOTween.To(blockYellow.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(-0.1640395f, 0.09078977f, 0.3f)))));
-		obj.Play();
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockBlue.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockBlue.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(-0.04403947f, 0.09078977f, 0.8f)))));
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockGreen.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockGreen.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(0.07596053f, 0.09078977f, 0.6f)))));
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockRed.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockRed.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(-0.1640395f, -0.02921024f, 0.5f)))));
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockViolet.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockViolet.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(0.07596053f, -0.1492102f, 0.4f)))));
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockYellow.transform, 1f, tweenParms.NewProp("localScale", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(1f, 1f, 1f)))));
+		sequence.Insert(0f, Holoville.HOTween.HOTween.To(blockYellow.transform, 2f, tweenParms.NewProp("localPosition", new Holoville.HOTween.Plugins.Core.PlugVector3(new Vector3(-0.1640395f, 0.09078977f, 0.3f)))));
+		sequence.Play();
 	}
 }
