@@ -324,11 +324,11 @@ public class ImagePuzzleGame : MiniGameBase, IInputSlave
                 // -0.645, is where the lookup stops.
                 if (!pos.y.EqualsInaccurate(-0.387f))
                 {
-                    int dur = LookupForEmptyPlaces(pos.x, pos.y);
-                    if (dur > 0)
+                    int emptyPlaces = LookupForEmptyPlaces(pos.x, pos.y);
+                    if (emptyPlaces > 0)
                     {
                         any = true;
-                        FallUpperPieces(piece, dur);
+                        FallUpperPieces(piece, emptyPlaces);
                     }
                 }
             }
@@ -392,8 +392,8 @@ public class ImagePuzzleGame : MiniGameBase, IInputSlave
             var pos = piece.CachedTransform.position;
             if (pos.x.EqualsInaccurate(fallPiecePos.x) && pos.y > fallPiecePos.y)
             {
-                int dur = LookupForEmptyPlaces(pos.x, pos.y);
-                if (dur == 0)
+                int emptyPlaces = LookupForEmptyPlaces(pos.x, pos.y);
+                if (emptyPlaces == 0)
                 {
                     piece.falling = true;
                     toFall.Add(piece.CachedTransform);

@@ -22,8 +22,8 @@ public class ImagePuzzleItem : MonoBehaviourAugmented
     {
         var pieces = gameInstance.puzzlePieces;
         // The piece must lie fully inside the field; overlapping its edge fails.
-        var solved = gameInstance.gameFieldCollider.bounds.Contains(CachedCollider.bounds);
-        if (solved)
+        var allowed = gameInstance.gameFieldCollider.bounds.Contains(CachedCollider.bounds);
+        if (allowed)
         {
             var result = CachedTransform.position;
             var resultX = AlignToGrid(result.x, 0.257f);
@@ -36,13 +36,13 @@ public class ImagePuzzleItem : MonoBehaviourAugmented
                 // the drop regardless of the cell check.
                 if (piece != this && pos.x.EqualsInaccurate(resultX) && pos.y.EqualsInaccurate(resultY) || CachedTransform.position.y > 0.644)
                 {
-                    solved = false;
+                    allowed = false;
                     break;
                 }
             }
         }
 
-        return solved;
+        return allowed;
     }
 
     internal bool CanBeDropOnTop()
