@@ -38,7 +38,7 @@ public class DiscoCirclesGame : MiniGameBase, IInputSlave
 
     Ray ray;
 
-    Vector3 zero;
+    Vector3 rayOrigin;
 
     SaveData saveData;
     CustomDataManager<SaveData> saveDataManager;
@@ -56,13 +56,13 @@ public class DiscoCirclesGame : MiniGameBase, IInputSlave
         base.Awake();
 
         // Shared ray origin, 2 units in front of the puzzle in -z.
-        zero = transform.position;
-        zero.z += -2;
+        rayOrigin = transform.position;
+        rayOrigin.z += -2;
 
         saveDataManager = CustomDataManager<SaveData>.Create(unitName, master);
 
         ray = new Ray();
-        ray.origin = zero;
+        ray.origin = rayOrigin;
 
         rotationTweenParams = new TweenParms();
         rotationTweenParams.AutoKill(true);
@@ -244,7 +244,7 @@ public class DiscoCirclesGame : MiniGameBase, IInputSlave
             targetPos.y += Mathf.Sin(angleRad);
             targetPos.z += -2;
 
-            ray.direction = zero - targetPos;
+            ray.direction = rayOrigin - targetPos;
 
             RaycastHit[] currentHits = Physics.RaycastAll(ray, 1000, IGNORE_RAYCAST_LAYER_MASK);
             var hitsCount = currentHits.Length;

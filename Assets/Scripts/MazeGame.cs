@@ -349,7 +349,7 @@ public class MazeGame : MiniGameBase, IInputSlave
         p3.AutoKill(true);
         p3.Ease(scaleEaseType);
 
-        Vector3 zero = new Vector3(1f, 1f, 1f);
+        Vector3 normalScale = new Vector3(1f, 1f, 1f);
         Vector3 zBounce = new Vector3(1.4f, 1.4f, 1f);
 
         Vector3 startPoint = new Vector3(0f, 0f, 0f);
@@ -390,7 +390,7 @@ public class MazeGame : MiniGameBase, IInputSlave
             seq.Insert(i / 10.0f, HOTween.To(currCell.transform, 0f, p2.NewProp("position", new PlugVector3Z(-1 + i / 100.0f))));
             // Scale goes up to 1.4 over 0.5 s, then back to 1 over the next 0.5 s.
             seq.Insert(i / 10.0f, HOTween.To(currCell.transform, 0.5f, p3.NewProp("localScale", new PlugVector3(zBounce))));
-            seq.Insert(i / 10.0f + 0.5f, HOTween.To(currCell.transform, 0.5f, p3.NewProp("localScale", new PlugVector3(zero))));
+            seq.Insert(i / 10.0f + 0.5f, HOTween.To(currCell.transform, 0.5f, p3.NewProp("localScale", new PlugVector3(normalScale))));
 
             if (retract)
             {
