@@ -80,13 +80,13 @@ public class SpiderWebGameLines : MonoBehaviour
 		lineRenderers = new LineRenderer[lines.Length];
 		for (int i = 0; i < lines.Length; i++)
 		{
-			SpiderWebGameLine node = lines[i];
-			node.intersected = false;
+			SpiderWebGameLine line = lines[i];
+			line.intersected = false;
 			// A line missing an endpoint gets no renderer and is skipped by Redraw.
-			if (node.point1 != null && node.point2 != null)
+			if (line.point1 != null && line.point2 != null)
 			{
 				GameObject go = new GameObject();
-				go.name = node.point1.name + node.point2.name;
+				go.name = line.point1.name + line.point2.name;
 				go.transform.parent = transform;
 				go.transform.position = Vector3.zero;
 				go.layer = gameObject.layer;
@@ -97,8 +97,8 @@ public class SpiderWebGameLines : MonoBehaviour
 				lr.SetWidth(linesWidth, linesWidth);
 				lr.castShadows = false;
 				lr.receiveShadows = false;
-				lr.SetPosition(0, new Vector3(node.point1.position.x, node.point1.position.y, -.01f));
-				lr.SetPosition(1, new Vector3(node.point2.position.x, node.point2.position.y, -.01f));
+				lr.SetPosition(0, new Vector3(line.point1.position.x, line.point1.position.y, -.01f));
+				lr.SetPosition(1, new Vector3(line.point2.position.x, line.point2.position.y, -.01f));
 				lineRenderers[i] = lr;
 			}
 		}
@@ -113,17 +113,17 @@ public class SpiderWebGameLines : MonoBehaviour
 		// calculating
 		for (int i = 0; i < lines.Length; i++)
 		{
-			SpiderWebGameLine node = lines[i];
+			SpiderWebGameLine line = lines[i];
 			LineRenderer lr = lineRenderers[i];
 			if (lr != null)
 			{
-				SpiderWebGameLine[] refLines = GetIntersectingLinesFor(node);
-				node.intersected = false;
+				SpiderWebGameLine[] refLines = GetIntersectingLinesFor(line);
+				line.intersected = false;
 				for (int j = 0; j < refLines.Length; j++)
 				{
-					if (node.Intersects(refLines[j]))
+					if (line.Intersects(refLines[j]))
 					{
-						node.intersected = true;
+						line.intersected = true;
 						break;
 					}
 				}
@@ -135,10 +135,10 @@ public class SpiderWebGameLines : MonoBehaviour
 			LineRenderer lr = lineRenderers[i];
 			if (lr != null)
 			{
-				SpiderWebGameLine node = lines[i];
-				lr.SetPosition(0, new Vector3(node.point1.position.x, node.point1.position.y, -.01f));
-				lr.SetPosition(1, new Vector3(node.point2.position.x, node.point2.position.y, -.01f));
-				if (node.intersected)
+				SpiderWebGameLine line = lines[i];
+				lr.SetPosition(0, new Vector3(line.point1.position.x, line.point1.position.y, -.01f));
+				lr.SetPosition(1, new Vector3(line.point2.position.x, line.point2.position.y, -.01f));
+				if (line.intersected)
 				{
 					lr.material = intersectedLineMaterial;
 				}
