@@ -725,7 +725,7 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	
 	private void HideObjectOnSkipCallback (TweenEvent p_callbackData)
 	{
-		Transform response = (Transform)((object[])p_callbackData.parms) [0];
+		Transform response = (Transform)p_callbackData.parms [0];
 		// Skip changes are not saved individually, and the finish is left to AfterEyeSpySkipped.
 		ShowObject (response, false, false, false, false);
 		TryChangeCollectableItemState (response, Interface.ISpyObjectState.Collected);
@@ -733,7 +733,7 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	
 	private void ShowObjectOnSkipCallback (TweenEvent p_callbackData)
 	{
-		ShowObject ((Transform)((object[])p_callbackData.parms) [0], true, false, false, true);
+		ShowObject ((Transform)p_callbackData.parms [0], true, false, false, true);
 	}
 	
 	private void AfterEyeSpySkipped ()

@@ -86,8 +86,8 @@ public class Pair
 	
 	private void ShowObjectInSequence (TweenEvent p_callbackData)
 	{
-		EyeSpyBase eyeSpyBase = (EyeSpyBase)((object[])p_callbackData.parms) [0];
-		eyeSpyBase.ShowObject ((Transform)((object[])p_callbackData.parms) [1], (bool)((object[])p_callbackData.parms) [2], (bool)((object[])p_callbackData.parms) [3]);
+		EyeSpyBase eyeSpyBase = (EyeSpyBase)p_callbackData.parms [0];
+		eyeSpyBase.ShowObject ((Transform)p_callbackData.parms [1], (bool)p_callbackData.parms [2], (bool)p_callbackData.parms [3]);
 	}
 	
 	internal void returnPrimaryObject (EyeSpyBase eyeSpyBase, TweenDelegate.TweenCallback onCompleteCallback)
