@@ -73,7 +73,7 @@ public class EyeSpyButterfly: EyeSpyBase
 	{
 		EnableISpyPanel();
 		
-		saveData = saveDataManager.LoadData() as SaveData;
+		saveData = saveDataManager.LoadData();
 		if (saveData != null)
 		{
 			puzzleSolved = saveData.puzzleSolved;

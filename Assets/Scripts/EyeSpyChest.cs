@@ -97,7 +97,7 @@ public class EyeSpyChest: EyeSpyBase
 		
 		// The saved arrays are read by index, so their lengths must match the current
 		// showHideObjects, collectableItems and pairs.
-		saveData = saveDataManager.LoadData() as SaveData;
+		saveData = saveDataManager.LoadData();
 		if (saveData != null)
 		{
 			puzzleDisk1.rotation = saveData.puzzleDisk1Rotation;

@@ -71,7 +71,7 @@ public class EyeSpyPlate: EyeSpyBase
 	{
 		EnableISpyPanel();
 		
-		saveData = saveDataManager.LoadData() as SaveData;
+		saveData = saveDataManager.LoadData();
 		if (saveData != null)
 		{
 			puzzleSolved = saveData.puzzleSolved;
