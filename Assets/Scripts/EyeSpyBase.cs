@@ -406,9 +406,9 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	
 	public Rect ToScreenSpace (Bounds b, Camera cam)
 	{
-		Vector3 V3 = cam.WorldToScreenPoint (b.min);
-		Vector3 v32 = cam.WorldToScreenPoint (b.max);
-		return new Rect (V3.x, V3.y, Mathf.Abs (v32.x - V3.x), Mathf.Abs (v32.y - V3.y));
+		Vector3 screenMin = cam.WorldToScreenPoint (b.min);
+		Vector3 screenMax = cam.WorldToScreenPoint (b.max);
+		return new Rect (screenMin.x, screenMin.y, Mathf.Abs (screenMax.x - screenMin.x), Mathf.Abs (screenMax.y - screenMin.y));
 	}
 	
 	/// <summary>
