@@ -406,9 +406,9 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	
 	public Rect ToScreenSpace (Bounds b, Camera cam)
 	{
-		Vector3 V3 = cam.WorldToScreenPoint (b.min);
-		Vector3 v32 = cam.WorldToScreenPoint (b.max);
-		return new Rect (V3.x, V3.y, Mathf.Abs (v32.x - V3.x), Mathf.Abs (v32.y - V3.y));
+		Vector3 screenMin = cam.WorldToScreenPoint (b.min);
+		Vector3 screenMax = cam.WorldToScreenPoint (b.max);
+		return new Rect (screenMin.x, screenMin.y, Mathf.Abs (screenMax.x - screenMin.x), Mathf.Abs (screenMax.y - screenMin.y));
 	}
 	
 	/// <summary>
@@ -725,7 +725,7 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	
 	private void HideObjectOnSkipCallback (TweenEvent p_callbackData)
 	{
-		Transform response = (Transform)((object[])p_callbackData.parms) [0];
+		Transform response = (Transform)p_callbackData.parms [0];
 		// Skip changes are not saved individually, and the finish is left to AfterEyeSpySkipped.
 		ShowObject (response, false, false, false, false);
 		TryChangeCollectableItemState (response, Interface.ISpyObjectState.Collected);
@@ -733,7 +733,7 @@ public abstract class EyeSpyBase : GameBase, IInputSlave
 	
 	private void ShowObjectOnSkipCallback (TweenEvent p_callbackData)
 	{
-		ShowObject ((Transform)((object[])p_callbackData.parms) [0], true, false, false, true);
+		ShowObject ((Transform)p_callbackData.parms [0], true, false, false, true);
 	}
 	
 	private void AfterEyeSpySkipped ()
