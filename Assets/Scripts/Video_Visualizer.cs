@@ -183,7 +183,7 @@ public class Video_Visualizer : UnitVisualizer, IHoverSlave
         master.gameSceneLock.LockObject(this);
         pendIsInstant = true;
         VideoCachingManager.Instance.DoCache(videoID);
-        ActivateVideoPlayback(new System.Action(FallbackUnlockCallback));
+        ActivateVideoPlayback(FallbackUnlockCallback);
         
         return returnCollider;
     }
@@ -298,7 +298,7 @@ public class Video_Visualizer : UnitVisualizer, IHoverSlave
         }
         
         SkipButton.Instance.SetState(true);
-        SkipButton.Instance.Rearm(new SkipButton.PushCallback(SkipCallback), 0.0f, true);
+        SkipButton.Instance.Rearm(SkipCallback, 0.0f, true);
         
         // With noBlock the queue moves on once the start fade has hidden the scene.
         if(noBlock && !noBlockActionComplete)
@@ -336,8 +336,8 @@ public class Video_Visualizer : UnitVisualizer, IHoverSlave
             // Init raises them at once.
             VideoManager.Instance.Init(videoID, time, 
                 (pendIsInstant || !fadeOnStart) ? 0 : startFadeTime, fadeOnEnd ? endFadeTime : 0, 
-                new System.Action(OnPlaybackStart), new System.Action(OnPlaybackEnd), new System.Action(OnStartFadeComplete), 
-                new System.Action(OnEndFadeBegin), useGameAspect);
+                OnPlaybackStart, OnPlaybackEnd, OnStartFadeComplete, 
+                OnEndFadeBegin, useGameAspect);
         }       
         
         else if(phase == 2 || phase == 3)
