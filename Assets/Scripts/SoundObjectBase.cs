@@ -68,8 +68,7 @@ public abstract class SoundObjectBase : MonoBehaviour
         audio.time = 0.0f;
         mute = false;
         volume = _volume;
-        float playTime = SceneActivator.Instance.FadeOutTime;
-        SimpleTweener.Instance.Tween(tweenUid, 0.0f, volume, playTime, true, false, null, TweenVolumeSet, false, false, TweenContext);
+        SimpleTweener.Instance.Tween(tweenUid, 0.0f, volume, SceneActivator.Instance.FadeOutTime, true, false, null, TweenVolumeSet, false, false, TweenContext);
         audio.Play();
     }
     

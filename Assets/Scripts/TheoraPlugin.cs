@@ -483,7 +483,7 @@ private void ProcessMessages()
     // Messages are drained and thrown away, and the missed count is reset.
     while( messages.Count > 0 )
     {
-        string msg = messages.Dequeue();
+        messages.Dequeue();
     }
     if( missedMsgNum > 0 ) 
     { 
