@@ -8,9 +8,9 @@ public sealed class PowerVRGPUTest : IVideoCardTest
     public bool Test(int vendor, int model) 
     {
         const int IMAGINATION_TECH = 0x104A;
-        const int POWERVR_GBM_DEVICE = 0x1033;
+        const int NEC = 0x1033;
 
-        if (vendor == IMAGINATION_TECH || vendor == POWERVR_GBM_DEVICE)
+        if (vendor == IMAGINATION_TECH || vendor == NEC)
             return false;
 
         return true;

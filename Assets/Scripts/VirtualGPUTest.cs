@@ -6,10 +6,10 @@ public sealed class VirtualGPUTest : IVideoCardTest
     public bool Test(int vendor, int model) 
     {
         const int VMWARE = 0x15AD;
-        const int AMAZON_GBM_DEVICE = 0x80ee;
+        const int VIRTUALBOX = 0x80ee;
         const int MICROSOFT = 0x1414;
 
-        if (vendor == VMWARE || vendor == AMAZON_GBM_DEVICE || vendor == MICROSOFT)
+        if (vendor == VMWARE || vendor == VIRTUALBOX || vendor == MICROSOFT)
             return false;
 
         return true;
