@@ -221,8 +221,8 @@ public class BlocksGame : MiniGameBase, IInputSlave
 		{
 			Vector3 dropPosition = lastPickedBlock.CachedTransform.position;
 			Vector3 position = dropPosition;
-			// Snap to the GRID_STEP grid. Example: x =
-			// 0.29 gives 0.29 / 0.12 ≈ 2.42, which rounds to 2, so x becomes 0.24.
+			// Snap to the GRID_STEP grid. Example: x = 0.29 gives 0.29 / 0.12 ≈ 2.42, which rounds
+			// to 2, so x becomes 0.24.
 			position.x = Mathf.Round(position.x / GRID_STEP) * GRID_STEP;
 			position.y = Mathf.Round(position.y / GRID_STEP) * GRID_STEP;
 			bool dropAccepted = false;
